@@ -1,0 +1,29 @@
+using System;
+// ReSharper disable CheckNamespace because of better understandable namepsaces for the rest of the code
+
+namespace Machinations.Annotations
+{
+    /// <summary>
+    ///     Specify what is considered to be used implicitly when marked
+    ///     with <see cref="MeansImplicitUseAttribute" /> or <see cref="UsedImplicitlyAttribute" />.
+    /// </summary>
+    [Flags]
+    public enum ImplicitUseTargetFlags
+    {
+        /// <summary>
+        /// Equals Itself (1): only the marked entity counts as used, not its members.
+        /// </summary>
+        Default = Itself,
+        Itself = 1,
+
+        /// <summary>
+        ///     Members of entity marked with attribute are considered used.
+        /// </summary>
+        Members = 2,
+
+        /// <summary>
+        ///     Entity marked with attribute and all its members considered used.
+        /// </summary>
+        WithMembers = Itself | Members
+    }
+}
