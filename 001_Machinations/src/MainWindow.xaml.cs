@@ -16,7 +16,6 @@ namespace Machinations {
             PaintingCanvas.Initialize(graph, ProgramControl.GraphControl, ProgramControl.ComponentsSettings);
             ProgramControl.Initialize(graph, PaintingCanvas);
 
-            // Reading Settings here also creates the settings object that RunButtonClick uses.
             // With autosave on, the last diagram is reopened; otherwise an empty diagram is
             // started.
             if (ProgramControl.Settings.AutoSave && File.Exists(MachnationsSettings.LastGraph))
@@ -61,10 +60,10 @@ namespace Machinations {
             // the simulation.
             if (e.Key == Key.Space) {
                 if (ProgramControl.TimerTicking) {
-                    ProgramControl.MySimulationControl.Stop();
+                    ProgramControl.Timer.Stop();
                     ProgramControl.TimerTicking = false;
                 } else {
-                    ProgramControl.MySimulationControl.Start();
+                    ProgramControl.Timer.Start();
                     ProgramControl.TimerTicking = true;
                 }
             }

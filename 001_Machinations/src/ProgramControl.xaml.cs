@@ -21,7 +21,7 @@ using UserComponentControlView = Machinations.WPF.UserComponentControlView;
 
 namespace Machinations {
     public partial class ProgramControl : INotifyPropertyChanged {
-        private MachnationsSettings m_settings;
+        private MachnationsSettings m_settings = new MachnationsSettings();
         private PaintingCanvas m_paintingCanvas;
         private MachinationsGraph m_graph;
 
@@ -44,9 +44,8 @@ namespace Machinations {
         }
 
         /// <summary>
-        /// Created on first access. Construction reads settings.txt, or creates it if missing.
-        /// RunButtonClick reads m_settings directly, so this getter must have run first; the
-        /// MainWindow constructor does that.
+        /// Created with the control, before the palette loads. Construction reads settings.txt, or
+        /// creates it if missing.
         /// </summary>
         public MachnationsSettings Settings {
             get {

@@ -189,7 +189,7 @@ namespace Machinations
                     OuterInOut outer = (OuterInOut)inoutBase;
                     // An outer input or output reuses the view its component instance already
                     // built instead of creating a new one.
-                    ioView = ((UserComponentView)createdViews[outer.UserComponent.GetInstance(outer.InstanceNumber)])
+                    ioView = ((UserComponentView)createdViews[(GraphElement)outer.UserComponent.GetInstance(outer.InstanceNumber)])
                                                             .InOutOuterViews.Single(v => v.Model == outer);
                 }
 
@@ -333,7 +333,7 @@ namespace Machinations
                     else if(current.Name.Equals("cardinstance", StringComparison.CurrentCultureIgnoreCase))
                     {
                         string name = c.GetAttribute("name");
-                        int id = int.Parse(c.GetAttribute(nameof(UserComponents.Cards.CardsId)));
+                        int id = int.Parse(c.GetAttribute("CardsId"));
                         // Card instances with the same name and id share one Cards schema; the
                         // first instance creates it. Cards are added to components only, not to
                         // elements.

@@ -177,7 +177,7 @@ namespace MachinationsTests
             // fill each pool to its label. For 1 and 3, four turns give one resource to Pool1 and
             // three to Pool2. A zero label should send nothing down that output.
             GateTestingGraphDecorator decorator = new GateTestingGraphDecorator();
-            decorator.Gate.GateType = GateMode.DETERMINISTIC_OUTPUTS;
+            decorator.Gate.GateType = GateMode.Deterministic;
             decorator.Connection1.Label.Text = pool1Count.ToString();
             decorator.Connection2.Label.Text = pool2Count.ToString();
             decorator.Graph.Running = true;
@@ -214,7 +214,7 @@ namespace MachinationsTests
         public void Test2RandomOutputs(int prob1, int prob2)
         {
             GateTestingGraphDecorator decorator = new GateTestingGraphDecorator();
-            decorator.Gate.GateType = GateMode.RANDOM_OUTPUTS;
+            decorator.Gate.GateType = GateMode.Dice;
             // Labels ending in "%" are percentages. Over 1000 turns a 20% output should receive
             // about 200 resources.
             decorator.Connection1.Label.Text = prob1 + "%";

@@ -72,9 +72,9 @@ namespace MachinationsTests
             MachinationsGraph graph = CreateSourcePoolGraph();
             // Only the source has NodeClass STATE in this graph, so Single finds it. A second
             // match, or none, would throw.
-            MachinationsNode sourceNode = graph.Elements.OfType<MachinationsNode>().Single(e => e.NodeClass == Machinations.FromFlash.graph.NodeClass.STATE);
-            sourceNode.ActivationMode = ActivationMode.START_NODE;
-            Pool pool = (Pool)graph.Elements.OfType<MachinationsNode>().Single(e => e.NodeClass == Machinations.FromFlash.graph.NodeClass.POOL);
+            MachinationsNode sourceNode = graph.Elements.OfType<MachinationsNode>().Single(e => e.NodeClass == Machinations.FromFlash.graph.NodeClass.Source);
+            sourceNode.ActivationMode = ActivationMode.OnStart;
+            Pool pool = (Pool)graph.Elements.OfType<MachinationsNode>().Single(e => e.NodeClass == Machinations.FromFlash.graph.NodeClass.Pool);
             Assert.That(pool.Resources.Count == 0);
             // A start node is expected to fire as soon as running begins, before any turn. The
             // following turn should not fire it again.

@@ -13,7 +13,7 @@ namespace MachinationsTests
     public partial class UserComponentsTests
     {
         [Test]
-        [TestCase(UserComponentType.Macro)]
+        [TestCase(UserComponentType.UserComponent)]
         public void TestInputComponentCreation(UserComponentType type)
         {
             var graph = CreateGraph1(type);
@@ -22,7 +22,7 @@ namespace MachinationsTests
 
 
         [Test]
-        [TestCase(UserComponentType.Macro)]
+        [TestCase(UserComponentType.UserComponent)]
         public void TestInputComponentZipping(UserComponentType type)
         {
             var graph = CreateGraph1(type);
@@ -39,7 +39,7 @@ namespace MachinationsTests
 
 
         [Test]
-        [TestCase(UserComponentType.Macro)]
+        [TestCase(UserComponentType.UserComponent)]
         public void TestInputOutputComponentCreation(UserComponentType type)
         {
             var graph = CreateGraph2(type);
@@ -47,7 +47,7 @@ namespace MachinationsTests
         }
 
         [Test]
-        [TestCase(UserComponentType.Macro)]
+        [TestCase(UserComponentType.UserComponent)]
         public void TestInputOutputComponentZipping(UserComponentType type)
         {
             var graph = CreateGraph2(type);
@@ -72,7 +72,7 @@ namespace MachinationsTests
         {
             switch (type)
             {
-                case UserComponentType.Macro:
+                case UserComponentType.UserComponent:
                     return element == null
                         ? (IUserComponentSchema) new UserComponent()
                         : new UserComponent(element);
@@ -82,7 +82,7 @@ namespace MachinationsTests
         }
 
         [Test]
-        [TestCase(UserComponentType.Macro)]
+        [TestCase(UserComponentType.UserComponent)]
         public void TestComponentConnection(UserComponentType type)
         {
             var graph = new MachinationsGraph();
@@ -103,7 +103,7 @@ namespace MachinationsTests
             graph.CreateResourceConnection(source2.GetInstance().OuterInOuts.Single(),
                 io.GetInstance().OuterInOuts.Single(inOut => inOut.Input), ColorsUtils.InitColor);
 
-            var pool = new Pool {ActivationMode = ActivationMode.Random};
+            var pool = new Pool {ActivationMode = ActivationMode.Passive};
             // The output port is picked as the only port whose Input flag is false; this depends
             // on the component having exactly one output.
             graph.CreateResourceConnection(io.GetInstance().OuterInOuts.Single(inOut => !inOut.Input), pool,

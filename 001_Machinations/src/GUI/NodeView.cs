@@ -17,7 +17,7 @@ namespace Machinations.GUI
     /// Base view for every diagram node; keeps the model, a description label and the simlink views
     /// in step with the node.
     /// </summary>
-    abstract public class NodeView<T> : PointObjectView, INodeView<T>
+    abstract public class NodeView<T> : PointObjectView, INodeView<T>, ILinkableObject
         where T : MachinationsNode
     {
         protected T m_model;

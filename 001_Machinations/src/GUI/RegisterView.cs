@@ -28,12 +28,12 @@ namespace Machinations.GUI
 
         public bool Interactive
         {
-            get { return m_model.ActivationMode == ActivationMode.Interactive; }
+            get { return m_model.ActivationMode == FromFlash.machinations.model.ActivationMode.Interactive; }
             set
             {
                 // Turning interactivity off always selects Automatic, never another activation
                 // mode.
-                m_model.ActivationMode = value ? ActivationMode.Interactive : ActivationMode.Automatic;
+                m_model.ActivationMode = value ? FromFlash.machinations.model.ActivationMode.Interactive : FromFlash.machinations.model.ActivationMode.Automatic;
                 RefreshText();
             }
         }

@@ -279,7 +279,7 @@ namespace Machinations.GUI
             Height = radius;
             m_paintingCanvas = new Machinations.WPF.PaintingCanvas();
             m_paintingCanvas.Reset();
-            m_paintingCanvas.Initialize(m_graph);
+            m_paintingCanvas.Initialize(m_graph, null, null);
             // The canvas is drawn off-screen only to be rendered into a bitmap, so it must not
             // take hits.
             m_paintingCanvas.IsHitTestVisible = false;
@@ -333,7 +333,7 @@ namespace Machinations.GUI
             {
                 var conn = e as MachinationsConnection;
                 if (conn != null)
-                    ProgramControlUtils.ConnectConnections(conn, m_graph.Elements, createdViews, verified: true);
+                    ProgramControlUtils.ConnectConnections(conn, m_graph.Elements, createdViews, false);
             }
             );
             Image image;

@@ -67,5 +67,10 @@ namespace Machinations.Log
             if (Step == other.Step) return 0;
             return 1;
         }
+
+        public override string ToString()
+        {
+            return Step + ": " + ElementName + " (" + Cause + ")";
+        }
     }
 }

@@ -142,9 +142,7 @@ namespace Machinations.UserComponents
                 OuterInOut outer;
                 if (!outers.TryGetValue(newInner.InOutNumber, out outer))
                 {
-                    // New outer points get instance number 0 here, unlike the constructor, which
-                    // uses this instance's number.
-                    outer = new OuterInOut(Cards, newInner.Position, 0, newInner.InOutNumber, m_cards, newInner.Input) { Name = newInner.Name };
+                    outer = new OuterInOut(Cards, newInner.Position, m_instanceNumber, newInner.InOutNumber, m_cards, newInner.Input) { Name = newInner.Name };
                     m_outerInOuts.Add(outer);
                 }
                 else outer.UpdateFields(newInner);

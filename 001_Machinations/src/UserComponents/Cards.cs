@@ -424,6 +424,7 @@ namespace Machinations.UserComponents
                 ChooseActiveTemplate(m_cardTemplates.Keys.First(n => !n.Equals(name)));
             }
             m_cardTemplates.Remove(name);
+            m_order.RemoveAll(o => o.Equals(name));
         }
 
         public void ChooseActiveTemplate(string name)
@@ -482,6 +483,7 @@ namespace Machinations.UserComponents
                 }
             }
             m_cardTemplates[m_currentCard.Name] = m_currentCard.GenerateXmlTemplate(m_xMlDocument);
+            m_currentCardUnchangedName = m_currentCard.Name;
         }
 
         public bool TrySetCurrentCardName(string value)

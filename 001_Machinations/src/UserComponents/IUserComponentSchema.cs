@@ -53,7 +53,7 @@ namespace Machinations.UserComponents
         /// <param name="input"></param>
         /// <param name="inOutNumber"></param>
         /// <returns>Created inner inout</returns>
-        InnerInOut CreateInOut(Point position, bool? input = null, int? inOutNumber = null);
+        InnerInOut CreateInOut(Point position = default(Point), bool? input = null, int? inOutNumber = null);
 
         /// <summary>
         ///     Removes inner inout from graph
@@ -107,7 +107,7 @@ namespace Machinations.UserComponents
         /// </summary>
         /// <param name="instanceNumber">number its represented index in list, which is card already made of this schema</param>
         /// <returns>Instance instance which can be inserted in graph</returns>
-        IUserComponentInstance GetInstance(int instanceNumber);
+        IUserComponentInstance GetInstance(int instanceNumber = 0);
 
         /// <summary>
         /// Update the number of outerInouts in instances of this scheme

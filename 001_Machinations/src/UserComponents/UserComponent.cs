@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Xml;
 using Machinations.FromFlash.graph;
+using Machinations.FromFlash.machinations.model;
 
 namespace Machinations.UserComponents
 {

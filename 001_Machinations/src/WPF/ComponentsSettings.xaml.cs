@@ -9,8 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using Machinations.Annotations;
-using Machinations.FromFlash.graphics.@base;
-using Machinations.FromFlash.graphics.helpers;
 using Machinations.FromFlash.machinations.model;
 using Machinations.GUI;
 using Machinations.UserComponents;
@@ -87,7 +85,7 @@ namespace Machinations.WPF
             get
             {
                 // The ComboBox index is one less than the enum value. For example, index 0
-                // (Asynchronous) stands for TimeMode 1, and the setter adds the 1 back.
+                // (Turn-based) stands for TimeMode 1, and the setter adds the 1 back.
                 return IsMachinationsGraph ? (int) ((MachinationsGraph) m_graph).TimeMode - 1 : 0;
             }
             set
@@ -138,7 +136,7 @@ namespace Machinations.WPF
         {
             get
             {
-                // Same offset as the time mode: index 1 (Instantaneous) is DistributionMode 2.
+                // Same offset as the time mode: index 1 (Fixed speed) is DistributionMode 2.
                 return IsMachinationsGraph ? (int) ((MachinationsGraph) m_graph).DistributionMode - 1 : 0;
             }
             set

@@ -222,7 +222,7 @@ namespace Machinations.WPF {
                 var connection = m_draggedElements.First() as IConnectionView;
                 if (connection != null) {
                     if (connection.Model.Points.Count > 2) {
-                        connection.RemovePoint();
+                        connection.RemovePoint(false);
                     }
                     else {
                         DeleteObject(connection);
@@ -881,7 +881,7 @@ namespace Machinations.WPF {
                     // removes a middle point of the connection but never its first or last point.
                     if (current.Equals(m_dragLast)) {//click
                         if (!draggedSimlink.MovingPointIsLast() && !draggedSimlink.MovingPointIsFirst()) {
-                            draggedSimlink.RemovePoint();
+                            draggedSimlink.RemovePoint(true);
                         }
                         m_draggedElements.Clear();
                         return;

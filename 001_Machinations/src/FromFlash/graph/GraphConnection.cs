@@ -5,7 +5,6 @@ using System.Xml;
 using System.Windows.Media;
 using Machinations.FromFlash.machinations.model;
 using Machinations.GUI;
-using Machinations.Utility;
 using Point = System.Windows.Point;
 
 namespace Machinations.FromFlash.graph {

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using System.Xml;
 using Machinations.Description;
 using Machinations.FromFlash.graph;
-using Machinations.Utils;
 
 namespace Machinations.FromFlash.machinations.model
 {

@@ -1,7 +1,6 @@
 using System.Windows.Media;
 using System.Xml;
 using Machinations.FromFlash.graph;
-using Machinations.FromFlash.java.util;
 
 namespace Machinations.FromFlash.machinations.model {
 	/// <summary>

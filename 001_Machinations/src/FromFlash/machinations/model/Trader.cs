@@ -1,5 +1,4 @@
 using System.Windows.Media;
-using Machinations.Utility;
 
 namespace Machinations.FromFlash.machinations.model {
 	/// <summary>

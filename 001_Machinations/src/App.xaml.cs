@@ -1,0 +1,6 @@
+using System.Windows;
+
+namespace Machinations {
+    public partial class App : Application {
+    }
+}
