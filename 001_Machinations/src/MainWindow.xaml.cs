@@ -63,7 +63,8 @@ namespace Machinations {
                     ProgramControl.Timer.Stop();
                     ProgramControl.TimerTicking = false;
                 } else {
-                    ProgramControl.Timer.Start();
+                    if (ProgramControl.MySimulationControl.TimeMode != TimeMode.TurnBased)
+                        ProgramControl.Timer.Start();
                     ProgramControl.TimerTicking = true;
                 }
             }

@@ -70,7 +70,7 @@ namespace MachinationsTests
         public void TestStartNode()
         {
             MachinationsGraph graph = CreateSourcePoolGraph();
-            // Only the source has NodeClass STATE in this graph, so Single finds it. A second
+            // Only the source has NodeClass Source in this graph, so Single finds it. A second
             // match, or none, would throw.
             MachinationsNode sourceNode = graph.Elements.OfType<MachinationsNode>().Single(e => e.NodeClass == Machinations.FromFlash.graph.NodeClass.Source);
             sourceNode.ActivationMode = ActivationMode.OnStart;

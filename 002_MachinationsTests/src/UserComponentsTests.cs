@@ -65,7 +65,7 @@ namespace MachinationsTests
         }
 
         /// <summary>
-        /// Only the macro type is built; any other type throws NotSupportedException. Passing an
+        /// Only the user component type is built; any other type throws NotSupportedException. Passing an
         /// element builds the component from that XML.
         /// </summary>
         private static IUserComponentSchema CreateUserComponentSchema(UserComponentType type, XmlElement element = null)
@@ -111,7 +111,7 @@ namespace MachinationsTests
             graph.AddElement(pool);
 
             graph.Running = true;
-            // With a random-activation pool, two turns are expected to leave exactly two resources
+            // With a passive pool, two turns are expected to leave exactly two resources
             // in the pool; a different turn count or label changes the expected count.
             graph.MoreTurns(2);
             Assert.That(pool.Resources.Count == 2);

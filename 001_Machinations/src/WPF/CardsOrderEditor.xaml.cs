@@ -18,7 +18,7 @@ namespace Machinations.WPF
             m_cards = new ObservableCollection<string>(cards);
             InitializeComponent();
             CardsListBox.ItemsSource = m_cards;
-            // Names can be picked from those in the deck or typed in.
+            // Names are picked from those in the deck, so only existing cards can be added.
             NameComboBox.ItemsSource = cards.Distinct().ToList();
         }
 
