@@ -103,7 +103,7 @@ namespace MachinationsTests
             graph.CreateResourceConnection(source2.GetInstance().OuterInOuts.Single(),
                 io.GetInstance().OuterInOuts.Single(inOut => inOut.Input), ColorsUtils.InitColor);
 
-            var pool = new Pool {ActivationMode = ActivationMode.Passive};
+            var pool = new Pool {ActivationMode = ActivationMode.Automatic};
             // The output port is picked as the only port whose Input flag is false; this depends
             // on the component having exactly one output.
             graph.CreateResourceConnection(io.GetInstance().OuterInOuts.Single(inOut => !inOut.Input), pool,
@@ -111,7 +111,7 @@ namespace MachinationsTests
             graph.AddElement(pool);
 
             graph.Running = true;
-            // With a passive pool, two turns are expected to leave exactly two resources
+            // With an automatic pool, two turns are expected to leave exactly two resources
             // in the pool; a different turn count or label changes the expected count.
             graph.MoreTurns(2);
             Assert.That(pool.Resources.Count == 2);
