@@ -36,24 +36,32 @@ namespace MachinationsTests
         [Test]
         public void TestDrainPullAny()
         {
-            // Pull-any takes what is there: 2, then the last 1, and the shortage is what lacked.
+            // Pull-any takes what is there, although the second input is empty: 2, then the last
+            // 1, and the shortage is what lacked. Refilled, the pool is active again after a turn
+            // and then gives 2 again.
             var graph = new MachinationsGraph();
             var pool = new Pool { StartingResources = 3 };
             var drain = new Drain { ActivationMode = ActivationMode.Automatic };
             graph.AddElement(pool);
             graph.AddElement(drain);
+            graph.AddElement(new Pool());
             graph.CreateResourceConnection(pool, drain, ColorsUtils.InitColor, "2");
+            graph.CreateResourceConnection(graph.Elements[2], drain, ColorsUtils.InitColor);
             graph.Running = true;
             graph.OneTurn();
             Assert.That(pool.ResourceCount == 1);
             graph.OneTurn();
             Assert.That(pool.ResourceCount == 0 && pool.Shotage == 1);
+            pool.Modify(3);
+            graph.MoreTurns(2);
+            Assert.That(pool.ResourceCount == 1);
         }
 
         [Test]
-        [TestCase(PullMode.PushAny, 0, 2, 1)]
-        [TestCase(PullMode.PushAll, 3, 0, 0)]
-        public void TestPoolPush(PullMode mode, int left, int toFirst, int toSecond)
+        [TestCase(PullMode.PushAny, "2", 0, 2, 1)]
+        [TestCase(PullMode.PushAll, "2", 3, 0, 0)]
+        [TestCase(PullMode.PushAny, "100%", 1, 1, 1)]
+        public void TestPoolPush(PullMode mode, string label, int left, int toFirst, int toSecond)
         {
             var graph = new MachinationsGraph();
             var pool = new Pool { StartingResources = 3, ActivationMode = ActivationMode.Automatic, PullMode = mode };
@@ -62,8 +70,8 @@ namespace MachinationsTests
             graph.AddElement(pool);
             graph.AddElement(first);
             graph.AddElement(second);
-            graph.CreateResourceConnection(pool, first, ColorsUtils.InitColor, "2");
-            graph.CreateResourceConnection(pool, second, ColorsUtils.InitColor, "2");
+            graph.CreateResourceConnection(pool, first, ColorsUtils.InitColor, label);
+            graph.CreateResourceConnection(pool, second, ColorsUtils.InitColor, label);
             graph.Running = true;
             graph.OneTurn();
             Assert.That(pool.ResourceCount == left && first.ResourceCount == toFirst && second.ResourceCount == toSecond);
@@ -135,11 +143,14 @@ namespace MachinationsTests
         }
 
         [Test]
-        public void TestTrigger()
+        [TestCase(ActivationMode.Automatic, 2, 0)]
+        [TestCase(ActivationMode.Interactive, 0, 2)]
+        public void TestTrigger(ActivationMode mode, int turns, int clicks)
         {
-            // The source's trigger fires the passive pool every turn, which then pulls one.
+            // The source's trigger fires the passive pool every turn, or at every click of an
+            // interactive source, and the pool then pulls one.
             var graph = new MachinationsGraph();
-            var source = new Source();
+            var source = new Source { ActivationMode = mode };
             var from = new Pool { StartingResources = 5 };
             var to = new Pool();
             graph.AddElement(source);
@@ -148,7 +159,8 @@ namespace MachinationsTests
             graph.CreateResourceConnection(from, to, ColorsUtils.InitColor);
             graph.CreateStateConnection(source, to, ColorsUtils.InitColor, "*");
             graph.Running = true;
-            graph.MoreTurns(2);
+            graph.MoreTurns(turns);
+            for (int i = 0; i < clicks; i++) source.Click();
             Assert.That(from.ResourceCount == 3 && to.ResourceCount == 2);
         }
 
@@ -174,6 +186,21 @@ namespace MachinationsTests
         }
 
         [Test]
+        public void TestDeletedTurnPool()
+        {
+            // A deleted turn pool is named neither by the graph nor by the source it switched.
+            var graph = new MachinationsGraph();
+            var turnPool = new Pool();
+            var source = new Source();
+            graph.AddElement(turnPool);
+            graph.AddElement(source);
+            turnPool.IsTurnPool = true;
+            source.TurnPools.Add(turnPool);
+            turnPool.Dispose();
+            Assert.That(!graph.TurnPools.Any() && !source.TurnPools.Any());
+        }
+
+        [Test]
         public void TestTurnBasedClicks()
         {
             // With two actions a turn, the second click ends the turn.
@@ -193,6 +220,10 @@ namespace MachinationsTests
             graph.OneTurn();
             source.Click();
             Assert.That(graph.Log.Actions.Last().Step == 2);
+            // A turn of the step button starts with no actions counted either.
+            graph.OneTurnWithoutUserActions();
+            source.Click();
+            Assert.That(graph.Step == 3 && graph.ActionsThisTurn == 1);
         }
 
         [Test]

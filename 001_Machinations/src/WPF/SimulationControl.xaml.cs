@@ -351,6 +351,7 @@ namespace Machinations.WPF
         {
             if (m_graph.Running && !m_graph.Ended)
             {
+                SetStepAccToSlider();
                 m_graph.OneTurnWithoutUserActions();
             }
         }

@@ -52,7 +52,7 @@ namespace Machinations.FromFlash.machinations.model {
 		public override void ReceiveResource(Color color, ResourceConnection flow) {
 			base.ReceiveResource(color, flow);
 			var output = Output;
-			double time = output == null ? 0 : output.Label.Value + m_modifier;
+			double time = output == null ? 0 : output.NextAmount() + m_modifier;
 			m_resources.Add(new Resource(color, time));
 			if (time <= 0) Release();
 			if (m_doEvents) OnChanged("element_change");

@@ -193,10 +193,12 @@ namespace Machinations.FromFlash.machinations.model {
 		}
 
 		/// <summary>
-		/// A turn of the timer or of a step button: nothing once the graph has ended.
+		/// A turn of the timer or of a step button: nothing once the graph has ended. Every turn
+		/// starts with no actions counted.
 		/// </summary>
 		public void OneTurnWithoutUserActions() {
 			if (m_ended) return;
+			ActionsThisTurn = 0;
 			m_inTurn = true;
 			Step = m_step + 1;
 			m_elements.ToList().ForEach(element => {
@@ -213,7 +215,6 @@ namespace Machinations.FromFlash.machinations.model {
 		/// A turn that ends the actions of the turn.
 		/// </summary>
 		public void OneTurn() {
-			ActionsThisTurn = 0;
 			OneTurnWithoutUserActions();
 		}
 
@@ -228,6 +229,8 @@ namespace Machinations.FromFlash.machinations.model {
 		public void Update(int actions, bool userAction) {
 			if (m_inTurn) return;
 			MoveResources();
+			// The click is handled, so a further click fires its triggers again.
+			m_elements.OfType<StateConnection>().ToList().ForEach(connection => connection.Update(0));
 			if (userAction && TimeMode == TimeMode.TurnBased && ActionsPerTurn > 0 && ActionsThisTurn >= ActionsPerTurn)
 				OneTurn();
 		}

@@ -431,7 +431,8 @@ namespace Machinations.FromFlash.machinations.model
 		}
 
 		/// <summary>
-		/// Pass one requires every resource input to have a head request covered by Delivered. Pass
+		/// Pass one requires every resource input to have a head request covered by Delivered; unless
+		/// the node pulls all, an input without a request (an inhibited one) is no hindrance. Pass
 		/// two consumes those heads, e.g. Delivered 5 with request 3 leaves 2. Heads are consumed
 		/// even when the total is 0 and false is returned. With no resource inputs the result is
 		/// false.
@@ -444,7 +445,7 @@ namespace Machinations.FromFlash.machinations.model
 				var flow = input as ResourceConnection;
 				if (flow != null)
 				{
-					if (flow.RequestQueue.Count == 0 || flow.Delivered < flow.RequestQueue[0])
+					if (flow.RequestQueue.Count == 0 ? PullMode == PullMode.PullAll : flow.Delivered < flow.RequestQueue[0])
 					{
 						ready = false;
 					}

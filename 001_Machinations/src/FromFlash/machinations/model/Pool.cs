@@ -141,13 +141,13 @@ namespace Machinations.FromFlash.machinations.model {
 		/// </summary>
 		void Push() {
 			var flows = m_outputs.OfType<ResourceConnection>().Where(c => !c.Inhibited).ToList();
-			var amounts = flows.Select(f => f.Label.Value).ToList();
+			var amounts = flows.Select(f => f.NextAmount()).ToList();
 			if (PullMode == PullMode.PushAll && amounts.Sum() > ResourceCount) {
 				m_outputs.OfType<StateConnection>().ToList().ForEach(s => s.ReverseFire());
 				return;
 			}
 			for (int i = 0; i < flows.Count; i++) {
-				int given = Give(flows[i], (int) System.Math.Round(amounts[i]));
+				int given = Give(flows[i], amounts[i]);
 				if (given > 0) flows[i].RequestQueue.Add(given);
 			}
 			Satisfy();
@@ -202,6 +202,17 @@ namespace Machinations.FromFlash.machinations.model {
 		public override void Satisfy() {
 			m_outputs.OfType<StateConnection>().ToList().ForEach(s => s.Fire());
 			CheckInhibition();
+		}
+
+		/// <summary>
+		/// A deleted pool is no turn pool of the graph or of any element any more.
+		/// </summary>
+		public override void Dispose() {
+			(m_graph as MachinationsGraph)?.TurnPools.Remove(this);
+			m_graph?.Elements.ForEach(element => {
+				if (element.TurnPools.Remove(this)) element.UpdateDescription();
+			});
+			base.Dispose();
 		}
 
 		public override void Stop() {

@@ -42,7 +42,8 @@ namespace Machinations.FromFlash.machinations.model {
 		/// <summary>
 		/// Requests the label's amount, of which actual (delivered or on the way) is already
 		/// covered, and takes the rest from the start: a pool gives what it holds, a source makes
-		/// it. False when the start could not give all of it.
+		/// it. False when the start could not give all of it; unless the end pulls all, the request
+		/// then shrinks to what was given, so the next firing asks anew.
 		/// </summary>
 		public bool Pull(int actual) {
 			if (m_requestQueue.Count == 0) m_requestQueue.Add(NextAmount());
@@ -50,13 +51,14 @@ namespace Machinations.FromFlash.machinations.model {
 			if (need <= 0) return true;
 			Firing = Math.Min(FireInterval * 0.75, 0.5);
 			var pool = Start as Pool;
-			if (pool != null) return pool.Give(this, need) == need;
+			int given = pool?.Give(this, need) ?? 0;
 			var source = Start as Source;
 			if (source != null && source.NodeClass == graph.NodeClass.Source && !source.Inhibited) {
 				for (int i = 0; i < need; i++) m_resources.Add(new Resource(ResourceColor(source.Color, source.ResourceColor), 0));
 				return true;
 			}
-			return false;
+			if ((End as MachinationsNode)?.PullMode != PullMode.PullAll) m_requestQueue[0] = actual + given;
+			return given == need;
 		}
 
 		/// <summary>
@@ -148,7 +150,7 @@ namespace Machinations.FromFlash.machinations.model {
 		/// The whole number of resources one firing moves; a probability label moves one resource
 		/// with that chance.
 		/// </summary>
-		int NextAmount() {
+		public int NextAmount() {
 			Label.GenerateNewValue();
 			if (Label.Type == LabelType.Probability) return RandomUtils.NextDouble() * 100 < Label.Value ? 1 : 0;
 			return Math.Max(0, (int) Math.Round(Label.Value));

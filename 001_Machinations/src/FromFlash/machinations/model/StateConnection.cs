@@ -195,6 +195,13 @@ namespace Machinations.FromFlash.machinations.model {
 			}
 		}
 
+		/// <summary>
+		/// Puts back a recorded state without applying it to the end.
+		/// </summary>
+		public void RestoreState(int state) {
+			m_state = state;
+		}
+
 		public bool IsSetter() {
 			switch(Label.Type) {
 				case LabelType.CalculatedValue:
