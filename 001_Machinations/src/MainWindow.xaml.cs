@@ -34,17 +34,19 @@ namespace Machinations {
                 PaintingCanvas.Delete();
             } else {
                 // Only the left Ctrl key zooms. Each press grows or shrinks both scroll viewer
-                // dimensions by 100.
+                // dimensions by 100 and steps the zoom in or out.
                 if (Keyboard.IsKeyDown(Key.LeftCtrl)) {
                     if (e.Key == Key.OemPlus || e.Key == Key.Add) {
                         PaintingCanvas.ScrollViewerHeight += 100;
                         PaintingCanvas.ScrollViewerWidth += 100;
+                        PaintingCanvas.ZoomValue--;
                         return;
                     }
 
                     if (e.Key == Key.Subtract || e.Key == Key.OemMinus) {
                         PaintingCanvas.ScrollViewerHeight -= 100;
                         PaintingCanvas.ScrollViewerWidth -= 100;
+                        PaintingCanvas.ZoomValue++;
                         return;
                     }
                 }

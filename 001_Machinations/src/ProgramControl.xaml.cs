@@ -107,6 +107,7 @@ namespace Machinations {
         public void Reset() {
             m_graph.Clear();
             m_paintingCanvas.Reset(null);
+            m_paintingCanvas.UnselectObjects();
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -151,7 +152,7 @@ namespace Machinations {
 
         private void SaveButtonClick(object sender, RoutedEventArgs e) {
             var saveFileDialog = new SaveFileDialog {
-                FileName = ("Diagram " + DateTime.Now).Replace(':', '.'),
+                FileName = "Diagram " + DateTime.Now.ToString("yyyy-MM-dd HH.mm.ss"),
                 Filter = "Xml documents (.xml)|*.xml"
             };
 

@@ -68,8 +68,8 @@ namespace Machinations {
             var element = (XmlElement) parentElement.AppendChild(document.CreateElement("simlink"));
             // Coordinates are saved as whole numbers with banker's rounding, so 12.6 is saved as
             // 13 and 12.5 as 12. The fractional part is lost on reload.
-            element.SetAttribute("x", Math.Round(Position.X) + "");
-            element.SetAttribute("y", Math.Round(Position.Y) + "");
+            element.SetAttribute("x", Math.Round(Position.X).ToString(CultureInfo.InvariantCulture));
+            element.SetAttribute("y", Math.Round(Position.Y).ToString(CultureInfo.InvariantCulture));
 
             // HashSet order is undefined, so the order of connection elements can differ between
             // saves of the same diagram.

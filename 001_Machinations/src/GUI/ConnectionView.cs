@@ -263,7 +263,7 @@ namespace Machinations.GUI
 
         /// <summary>
         /// A click within 5 units of a vertex picks that vertex for dragging. Picking the first or
-        /// last vertex detaches that end. Any other click inserts a new vertex after the segment
+        /// last vertex leaves that end joined. Any other click inserts a new vertex after the segment
         /// whose direction is closest in angle to the click, so a click on an existing segment
         /// splits it.
         /// </summary>
@@ -276,13 +276,6 @@ namespace Machinations.GUI
                 if (GeometryUtils.PointDistance(selectedPoint,points[i]) < 5)
                 {
                     m_movingPointIndex = i;
-                    if(i == 0 && m_startPoint !=null)
-                    {
-                        m_startPoint.RemoveConnection(this, true);
-                    } else if (i == points.Count-1 && m_endPoint != null)
-                    {
-                        m_endPoint.RemoveConnection(this, false);
-                    }
                     return;
                 }
 
@@ -304,6 +297,20 @@ namespace Machinations.GUI
 
             Model.Points.Insert(closestLineStartId+1, selectedPoint);
             m_movingPointIndex = closestLineStartId+1;
+        }
+
+        /// <summary>
+        /// Detaches the end whose vertex is being dragged, when it is the first or last one.
+        /// </summary>
+        public void DetachMovingPoint()
+        {
+            if(m_movingPointIndex == 0 && m_startPoint !=null)
+            {
+                m_startPoint.RemoveConnection(this, true);
+            } else if (m_movingPointIndex == Model.Points.Count-1 && m_endPoint != null)
+            {
+                m_endPoint.RemoveConnection(this, false);
+            }
         }
 
         /// <summary>

@@ -15,6 +15,7 @@ namespace Machinations.GUI
         void AddEndView(IObjectView view);
         void RecalculateAfterLoaded();
         void ClickOn(Point selectedPoint);
+        void DetachMovingPoint();
         void RecalculateStartPoint(bool recalculateEnd = false);
         void RecalculateEndPoint(bool recalculateStart = false);
         void RemovePoint(bool dragFinished);

@@ -865,6 +865,10 @@ namespace Machinations.WPF
 
         internal void HideSettings(List<IObjectView> selectedObjects = null)
         {
+            // The actions and turn pools rows bind their visibility to these properties, which do
+            // not raise a change when the selection changes or a file is opened.
+            OnPropertyChanged(nameof(GraphActionIsVisible));
+            OnPropertyChanged(nameof(HasTurnPools));
             // An empty selection shows the graph panel only for a MachinationsGraph. For any other
             // graph, visibility is left as it was. The branches below test the canvas's
             // SelectedObjects, not the argument.
@@ -890,6 +894,8 @@ namespace Machinations.WPF
                 if (SelectedObjects.All(sel => sel is PoolView))
                 {
                     HideSettings(new[] {BaseElementSettings, NodeSettings, SourceSettings, PoolSettings});
+                    // The turn pool mode row binds its visibility to this property.
+                    OnPropertyChanged(nameof(SelectedTurnPool));
                 }
                 else if (SelectedObjects.All(sel => sel is GateView))
                 {

@@ -158,6 +158,8 @@ namespace Machinations.WPF {
         public int ZoomValue {
             get { return m_zoomValue; }
             set {
+                // 1 + 0.3 * value must stay positive, so -3 is the closest zoom.
+                value = Math.Max(value, -3);
                 if (m_zoomValue == value) return;
 
                 m_zoomValue = value;
@@ -337,6 +339,9 @@ namespace Machinations.WPF {
             obj.GetAllUiElements().ForEach(element => RealCanvas.Children.Remove(element));
         }
         void PaintingCanvas_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
+            // The canvas takes the focus before the click changes the selection, so a TextBox of
+            // the settings panel writes its value to the element it was typed for.
+            ScrollViewer.Focus();
             try{
                 // While a simulation runs, clicks never edit the diagram. A register gets the
                 // click position, and the first interactive node that is not inhibited fires.
@@ -367,8 +372,8 @@ namespace Machinations.WPF {
                     // fires.
                     if (nodes != null && nodes.Count(cn => !cn.Inhibited) == 1) {
                         var interactiveCn = nodes.Single(cn => !cn.Inhibited);
-                        interactiveCn.Click();
                         ModelClick?.Invoke(interactiveCn);
+                        interactiveCn.Click();
                     }
                 }
                 else {
@@ -886,6 +891,7 @@ namespace Machinations.WPF {
                         m_draggedElements.Clear();
                         return;
                     }
+                    draggedSimlink.DetachMovingPoint();
                     LoadElementsUnderMouse();
                     var targetView =
                         m_objectsUnderMouse.Except(new[] { draggedSimlink })
@@ -893,7 +899,7 @@ namespace Machinations.WPF {
                     // Middle points are only moved. Only a first or last point dropped onto
                     // another object attaches that end of the connection to it.
                     if (targetView == null || !draggedSimlink.MovingPointIsFirst() && !draggedSimlink.MovingPointIsLast()) {
-                        draggedSimlink.SetPoint(current);
+                        draggedSimlink.MovePoint(current);
                     }
                     else {
                         var isLast = draggedSimlink.MovingPointIsLast();
@@ -949,6 +955,8 @@ namespace Machinations.WPF {
 
         public void SelectAll() {
             SelectObjects(m_views.Values);
+            // The canvas takes the focus from the button, so Ctrl+C reaches its command binding.
+            ScrollViewer.Focus();
         }
 
         void SelectObjects(IEnumerable<IObjectView> selected) {
@@ -1042,7 +1050,9 @@ namespace Machinations.WPF {
             m_copies.Clear();
             // Ids are renumbered to list positions, so after this each copied element's Id equals
             // its index in copiedElements and in m_copies. This overwrites the Id on the live
-            // source elements too, not only on the clones.
+            // source elements too, not only on the clones. Elements outside the copy count as
+            // none (-1).
+            m_graph.Elements.ForEach(ge => ge.Id = -1);
             for (var i = 0; i < copiedElements.Count; i++) {
                 copiedElements[i].Id = i;
             }

@@ -128,8 +128,8 @@ namespace Machinations.FromFlash.graph {
 				var p = Points[i];
 				var pointElement = (XmlElement)element.AppendChild(document.CreateElement("point"));
 				// Coordinates are rounded to whole numbers on save.
-				pointElement.SetAttribute("x", "" + Math.Round(p.X));
-				pointElement.SetAttribute("y", "" + Math.Round(p.Y));
+				pointElement.SetAttribute("x", Math.Round(p.X).ToString(CultureInfo.InvariantCulture));
+				pointElement.SetAttribute("y", Math.Round(p.Y).ToString(CultureInfo.InvariantCulture));
 			}
 
 			return element;

@@ -40,8 +40,8 @@ namespace Machinations.FromFlash.graph
             element.SetAttribute("symbol", NodeClass.ToString());
             // Coordinates are rounded to whole numbers when saved, so fractional positions are
             // lost after a save and load.
-            element.SetAttribute("x", Math.Round(Position.X).ToString());
-            element.SetAttribute("y", Math.Round(Position.Y).ToString());
+            element.SetAttribute("x", Math.Round(Position.X).ToString(CultureInfo.InvariantCulture));
+            element.SetAttribute("y", Math.Round(Position.Y).ToString(CultureInfo.InvariantCulture));
             return element;
         }
 
