@@ -33,5 +33,17 @@ namespace MachinationsTests
             var element = cards.GenerateXmlTemplate(new XmlDocument());
             Assert.That(element.GetAttribute("order") == "0" && cards.Order.Count == 1 && cards.Order[0] == "Renamed");
         }
+
+        [Test]
+        public void TestRenamedCardRemoved()
+        {
+            var cards = new Cards { Name = "Deck" };
+            cards.CreateCardTemplate(true);
+            cards.CreateCardTemplate(false);
+            // The name box writes the new name before "Remove card" is pressed.
+            cards.CurrentCard.Name = "Renamed";
+            cards.RemoveCardTemplate("Renamed");
+            Assert.That(cards.TemplateNames.Count == 1 && cards.CurrentCard.Name == "Card1");
+        }
     }
 }

@@ -118,6 +118,25 @@ namespace MachinationsTests
             graph.Running = false;
         }
 
+        [Test]
+        public void TestDeckAndComponentReadBack()
+        {
+            var graph = new MachinationsGraph();
+            var cards = new Cards { Name = "Deck" };
+            cards.CreateCardTemplate(true);
+            var firstCard = cards.GetNewUcInstance();
+            firstCard.AppendToGraph(graph);
+            Create1InputComponent(UserComponentType.UserComponent).GetInstance().AppendToGraph(graph);
+            cards.GetNewUcInstance().AppendToGraph(graph);
+            // Deleting the first card, as the canvas does, leaves the deck's remaining card after
+            // the component, while the deck still comes first among the graph's schemas.
+            graph.RemoveElement((GraphElement) firstCard);
+            cards.Instances.Remove(firstCard);
+            var loaded = new MachinationsGraph();
+            ProgramControlUtils.LoadGraph(true, loaded, graph.GenerateXml().DocumentElement);
+            Assert.That(loaded.UserComponents.Count == 2);
+        }
+
         private void CheckIfGraph2Unzipped(MachinationsGraph graph)
         {
             Assert.That(graph.Elements.Count == 6);

@@ -421,7 +421,7 @@ namespace Machinations.UserComponents
             {
                 // Switches away first so the removed template is not the one being edited. Throws
                 // if it is the only template.
-                ChooseActiveTemplate(m_cardTemplates.Keys.First(n => !n.Equals(name)));
+                ChooseActiveTemplate(m_cardTemplates.Keys.First(n => !n.Equals(m_currentCardUnchangedName)));
             }
             m_cardTemplates.Remove(name);
             m_order.RemoveAll(o => o.Equals(name));

@@ -12,14 +12,14 @@ namespace Machinations.WPF
     {
         private readonly ObservableCollection<string> m_cards;
 
-        public CardsOrderEditor(List<string> cards)
+        public CardsOrderEditor(List<string> cards, List<string> names)
         {
             // A copy is edited, so Cancel leaves the deck's order as it was.
             m_cards = new ObservableCollection<string>(cards);
             InitializeComponent();
             CardsListBox.ItemsSource = m_cards;
-            // Names are picked from those in the deck, so only existing cards can be added.
-            NameComboBox.ItemsSource = cards.Distinct().ToList();
+            // Names are picked from the deck's cards, so only existing cards can be added.
+            NameComboBox.ItemsSource = names;
         }
 
         /// <summary>

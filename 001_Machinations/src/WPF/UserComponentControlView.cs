@@ -225,11 +225,12 @@ namespace Machinations.WPF
                 if (uc.Type == UserComponentType.UserComponent)
                 {
                     // Duplicates are found by SameSchema, not by reference. Only newly added
-                    // schemas are written to the folder.
+                    // schemas are written to the folder. The palette keeps a clone read back from
+                    // that file, so placing it never puts the diagram's own component in again.
                     if (!m_userComponents.Any(c => c.SameSchema(uc)))
                     {
-                        m_userComponents.Add((UserComponent)uc);
                         uc.SaveToComponentsFolder();
+                        m_userComponents.Add((UserComponent)uc.Clone());
                     }
                 }
                 else if(uc.Type == UserComponentType.Card)

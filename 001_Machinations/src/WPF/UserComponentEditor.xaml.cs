@@ -313,7 +313,7 @@ namespace Machinations.WPF
 
         private void ChangeOrder(object sender, RoutedEventArgs e)
         {
-            CardsOrderEditor editor = new CardsOrderEditor(Cards.Order);
+            CardsOrderEditor editor = new CardsOrderEditor(Cards.Order, Cards.TemplateNames);
             editor.Activate();
             if (editor.ShowDialog() == true)
             {

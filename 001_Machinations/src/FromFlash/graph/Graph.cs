@@ -68,7 +68,9 @@ namespace Machinations.FromFlash.graph {
 				parentElement.OwnerDocument.CreateElement("ComponentsTemplates");
 			parentElement.AppendChild(componentsTemplatesElement);
 			int id = 0;
-			UserComponents.ForEach(uc => {
+			// Numbered in the order the loader meets them: that of their first instances among the
+			// elements, which SortElements keeps.
+			m_elements.OfType<IUserComponentInstance>().Select(i => i.GetUcScheme()).Union(UserComponents).ToList().ForEach(uc => {
 				uc.UcId = id;
 				++id;
 				if(!alreadySaved.Contains(uc.Name + uc.Created)) {
