@@ -60,8 +60,13 @@ namespace Machinations {
         }
 
         private void GraphButtonChange(ToggleButton tb) {
-            // Non-toggle senders and a click on the already active tool are ignored.
-            if (tb == null || tb == m_toggledButton) return;
+            // Non-toggle senders and a click on the already active tool are ignored; that click
+            // has unchecked the button, so it is checked again to match the active tool.
+            if (tb == null) return;
+            if (tb == m_toggledButton) {
+                tb.IsChecked = true;
+                return;
+            }
 
             if (tb.IsChecked.Value) {
                 // The previous tool is unchecked before the new one is stored, so at most one tool

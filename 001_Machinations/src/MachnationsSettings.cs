@@ -9,6 +9,9 @@ namespace Machinations {
     /// </summary>
     public class MachnationsSettings {
         private bool m_autoSave;
+        // The folder chosen in this session, which is written to the file but used from the next
+        // start on.
+        private string m_savedComponentPath;
 
         private const string SavePath = "settings.txt";
         public const string LastGraph = "lastGraph.xml";
@@ -58,6 +61,7 @@ namespace Machinations {
             // the change only takes effect on next start.
             var oldPath = MachinationsVariables.ComponentsDirectory;
             MachinationsVariables.ComponentsDirectory = newPath;
+            m_savedComponentPath = newPath;
             SaveSettings();
             MachinationsVariables.ComponentsDirectory = oldPath;
         }
@@ -65,7 +69,7 @@ namespace Machinations {
         private void SaveSettings() {
             var lines = new List<string>() {
                 "autosave=" + m_autoSave,
-                "componentPath=" + MachinationsVariables.ComponentsDirectory
+                "componentPath=" + (m_savedComponentPath ?? MachinationsVariables.ComponentsDirectory)
             };
             File.WriteAllLines(SavePath, lines);
         }

@@ -77,12 +77,15 @@ namespace Machinations
         private static void FinishLoading(FromFlash.graph.Graph graph, List<GraphElement> elements, List<IUserComponentSchema> components)
         {
             // Connections that touch a placeholder for an unsupported node are dropped from the
-            // graph and the list, so they never reach FinishLoading or the graph.
+            // graph and the list, so they never reach FinishLoading or the graph. The others still
+            // resolve their ids against the full list, in file order. An id past the end of the
+            // list belongs to a connection already listed as failed.
+            var loaded = elements.ToList();
             elements.OfType<MachinationsConnection>()
-                .Where(c => (c.StartId >= 0 && elements[c.StartId] is CompatibilityNode) || (c.EndId >= 0 && elements[c.EndId] is CompatibilityNode))
+                .Where(c => (c.StartId >= 0 && c.StartId < elements.Count && elements[c.StartId] is CompatibilityNode) || (c.EndId >= 0 && c.EndId < elements.Count && elements[c.EndId] is CompatibilityNode))
                 .ToList().ForEach(bc => { bc.Graph?.RemoveElement(bc); bc.Dispose(); elements.Remove(bc); });
 
-            elements.ForEach(el => el.FinishLoading(elements));
+            elements.ForEach(el => el.FinishLoading(loaded));
             elements.ForEach(graph.AddElement);
             components.ForEach(graph.UserComponents.Add);
             // Turn pools are only tracked when the target graph is a MachinationsGraph.
@@ -123,7 +126,7 @@ namespace Machinations
                         // An index past the end of the list marks a broken connection; it gets two
                         // dummy points so its view can still be drawn, and it is listed for the
                         // user.
-                        failedConnections.Add(c); ((IConnectionView)createdViews[c]).Model.Points.Add(new Point(0, 0)); ((IConnectionView)createdViews[c]).Model.Points.Add(new Point(20, 20));
+                        failedConnections.Add(c); c.Points.Add(new Point(0, 0)); c.Points.Add(new Point(20, 20));
                     }
                 }
             });
@@ -250,7 +253,7 @@ namespace Machinations
               // After recalculation an end point can coincide with its neighbour; the duplicate at
               // either end is dropped so no zero-length segment remains. This assumes at least two
               // points.
-              if (points.Last().Equals(points[points.Count - 2])) points.Remove(points.Last());
+              if (points.Last().Equals(points[points.Count - 2])) points.RemoveAt(points.Count - 1);
               if (points[0].Equals(points[1]))
               {
                 points.Remove(points[0]);

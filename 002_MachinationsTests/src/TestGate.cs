@@ -213,6 +213,9 @@ namespace MachinationsTests
         [TestCase(20, 80)]
         public void Test2RandomOutputs(int prob1, int prob2)
         {
+            // A fixed seed gives the same draws on every run, so a correct split cannot land on
+            // the exact counts by chance.
+            RandomUtils.Random = new System.Random(2);
             GateTestingGraphDecorator decorator = new GateTestingGraphDecorator();
             decorator.Gate.GateType = GateMode.Dice;
             // Labels ending in "%" are percentages. Over 1000 turns a 20% output should receive

@@ -140,6 +140,31 @@ namespace MachinationsTests
         }
 
         [Test]
+        public void TestBrokenFileLoaded()
+        {
+            // A connection to an index past the list is kept as failed, without a canvas too.
+            var document = CreateSourcePoolGraph().GenerateXml();
+            ((XmlElement) document.DocumentElement.LastChild).SetAttribute("end", "9");
+            var loaded = LoadGraph(document);
+            Assert.That(loaded.Elements.Count == 3);
+
+            // A connection to an unsupported node is dropped, and a later turn pool id still
+            // names the pool.
+            var graph = new MachinationsGraph();
+            var turnPool = new Pool { IsTurnPool = true };
+            var source = new Source();
+            graph.AddElement(new Pool());
+            graph.CreateResourceConnection(graph.Elements[0], turnPool, ColorsUtils.InitColor);
+            graph.AddElement(turnPool);
+            graph.AddElement(source);
+            source.TurnPools.Add(turnPool);
+            document = graph.GenerateXml();
+            ((XmlElement) document.DocumentElement.FirstChild).SetAttribute("symbol", "Chart");
+            loaded = LoadGraph(document);
+            Assert.That(loaded.Elements[1].TurnPools.Single() == loaded.Elements[0]);
+        }
+
+        [Test]
         public void SaveLoadTest()
         {
             MachinationsGraph graph = CreateSourcePoolGraph();

@@ -1,8 +1,12 @@
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Windows.Media;
 using System.Xml;
 using Machinations;
 using Machinations.FromFlash.machinations.model;
 using Machinations.Log;
+using Machinations.Status;
 using NUnit.Framework;
 
 namespace MachinationsTests
@@ -118,6 +122,67 @@ namespace MachinationsTests
             Assert.That(register.Value == 6);
             graph.OneTurn();
             Assert.That(register.Value == 8);
+            // A group less a number, a negated letter or group, a grouped dice count, a line break
+            // and a negative decimal under a decimal comma culture.
+            double Evaluate(string formula) => MachinationsRegisterExpression.Evaluate(
+                MachinationsRegisterExpression.ToPostFix(formula), new List<string> { "3", "4" });
+            Assert.That(Evaluate("(a+b)-2") == 5 && Evaluate("12/-a") == -4 && Evaluate("-(a+b)") == -7);
+            Assert.That(Evaluate("(1+1)D1") == 2 && Evaluate("a\r\n+1") == 4);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { Assert.That(Evaluate("-1.5*2") == -3); }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
+        [Test]
+        public void TestArtificialPlayerScript()
+        {
+            // Conditions: a minus after a group, a power before a sum, and a negative decimal under
+            // a decimal comma culture.
+            double Evaluate(string condition) => MachinationsScriptExpression.Evaluate(
+                MachinationsScriptExpression.ToPostFix(condition), null);
+            Assert.That(Evaluate("(1+2)-1") == 2 && Evaluate("2^3+1") == 9);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { Assert.That(Evaluate("-1.5*2") == -3); }
+            finally { CultureInfo.CurrentCulture = culture; }
+
+            // With colour coding off, players reach red nodes too: the first raises the register
+            // when 4/-a is -2, the third hands the turn to the second, which raises it again.
+            var graph = new MachinationsGraph();
+            var register = new Register { Caption = "r", ActivationMode = ActivationMode.Interactive, Color = Colors.Red };
+            var first = new ArtificialPlayer { Script = "if(4/-a==-2) increase(r)", ActivationMode = ActivationMode.Passive };
+            var second = new ArtificialPlayer { Caption = "y", Script = "increase(r)", ActivationMode = ActivationMode.Passive, Color = Colors.Red };
+            var third = new ArtificialPlayer { Script = "activate(y)", ActivationMode = ActivationMode.Passive };
+            new MachinationsNode[] { new Pool { Caption = "a", StartingResources = 2 }, register, first, second, third }
+                .ToList().ForEach(graph.AddElement);
+            graph.Running = true;
+            first.Fire();
+            Assert.That(register.Value == 1);
+            second.Deactivate();
+            third.Fire();
+            second.Fire();
+            Assert.That(register.Value == 2);
+        }
+
+        [Test]
+        public void TestStepBackBeforeNewPool()
+        {
+            // A pool added during a run is left as it is when the run steps back before it.
+            var graph = new MachinationsGraph();
+            var pool = new Pool();
+            graph.AddElement(new Source());
+            graph.AddElement(pool);
+            graph.CreateResourceConnection(graph.Elements[0], pool, ColorsUtils.InitColor);
+            var statuses = new StatusHandler(graph);
+            graph.Running = true;
+            statuses.CreateFirstRecord();
+            graph.OneTurn();
+            var added = new Pool { StartingResources = 1 };
+            graph.AddElement(added);
+            graph.OneTurn();
+            statuses.RestoreStatus(0);
+            Assert.That(pool.ResourceCount == 0 && added.ResourceCount == 1);
         }
 
         [Test]

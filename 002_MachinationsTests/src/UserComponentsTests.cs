@@ -137,6 +137,41 @@ namespace MachinationsTests
             Assert.That(loaded.UserComponents.Count == 2);
         }
 
+        [Test]
+        public void TestInnerGraphAndInOutsReadAgain()
+        {
+            // An explicit in/out number moves the automatic numbering past it; the inner graph
+            // makes one document; a second read lists each in/out once.
+            var component = (UserComponent) Create1InputComponent(UserComponentType.UserComponent);
+            component.CreateInOut(new Point(), null, 2);
+            component.CreateInOut(new Point());
+            Assert.That(component.InnerInOuts.Select(inOut => inOut.InOutNumber).Distinct().Count() == 3);
+            var loaded = new UserComponent();
+            ProgramControlUtils.LoadGraph(true, loaded.InternalGraph, component.InternalGraph.GenerateXml().DocumentElement);
+            Assert.That(loaded.InternalGraph.Elements.Count == component.InternalGraph.Elements.Count);
+            component.ReadXmlTemplate(component.GenerateXmlTemplate(new XmlDocument()));
+            Assert.That(component.InnerInOuts.Count() == 3);
+        }
+
+        [Test]
+        public void TestStateInputOfInnerConnectionZipped()
+        {
+            // The state connection on the inner connection goes back to its source once, although
+            // two outer connections feed the input.
+            var graph = CreateGraph1(UserComponentType.UserComponent);
+            var component = graph.UserComponents.Single();
+            var innerGraph = component.GetInstance().InternalGraph;
+            var register = new Register();
+            innerGraph.AddElement(register);
+            var state = innerGraph.CreateStateConnection(register, innerGraph.Elements.OfType<ResourceConnection>().Single(), ColorsUtils.InitColor);
+            var source = new Source();
+            graph.AddElement(source);
+            graph.CreateResourceConnection(source, component.GetInstance().OuterInOuts.Single(), ColorsUtils.InitColor);
+            graph.Running = true;
+            graph.Running = false;
+            Assert.That(register.Outputs.Count(output => output == state) == 1);
+        }
+
         private void CheckIfGraph2Unzipped(MachinationsGraph graph)
         {
             Assert.That(graph.Elements.Count == 6);

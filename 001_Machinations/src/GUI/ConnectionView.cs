@@ -411,10 +411,10 @@ namespace Machinations.GUI
             if (m_movingPointIndex == Model.Points.Count - 2 && m_endPoint != null)
             {
                 Model.Points[Model.Points.Count-1] = m_endPoint.LinePosition(p);
-                RecalculateArrow();
             }
 
-            if (m_movingPointIndex == Model.Points.Count - 1)
+            // The arrowhead follows the last segment, whether or not the end is attached.
+            if (m_movingPointIndex >= Model.Points.Count - 2)
             {
                 RecalculateArrow();
             }
@@ -485,13 +485,18 @@ namespace Machinations.GUI
         {
             m_polyline.StrokeThickness = m_model.Thickness > 0 ? m_model.Thickness : 2;
             m_polyline.Stroke = new SolidColorBrush(GetColor());
+            // The arrowhead is restyled as CreateArrowhead styles it; it does not exist yet when
+            // the constructor first calls this.
+            if (m_arrowHead == null) return;
+            m_arrowHead.StrokeThickness = m_polyline.StrokeThickness;
+            m_arrowHead.Stroke = new SolidColorBrush(m_model.Color);
         }
 
         private Point GetLinePosition(Point beforeLast)
         {
             // The +5 offsets match the label's vertical centre. Connections ending here stop 10
             // units from the label point, toward their previous vertex.
-            var v = new Vector(beforeLast.X - m_labelPosition.X, beforeLast.Y - m_labelPosition.Y+5);
+            var v = new Vector(beforeLast.X - m_labelPosition.X, beforeLast.Y - (m_labelPosition.Y + 5));
             v.Normalize();
             return new Point(m_labelPosition.X + v.X * 10, m_labelPosition.Y +5+ v.Y * 10);
         }

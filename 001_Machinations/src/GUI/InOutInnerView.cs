@@ -33,9 +33,9 @@ namespace Machinations.GUI
 
         public override void Dispose()
         {
+            // Disposing the view also disposes the inner entry/exit model it wraps, which the base
+            // does once.
             base.Dispose();
-            // Disposing the view also disposes the inner entry/exit model it wraps.
-            m_input.Dispose();
         }
 
         public InnerInOut Model

@@ -227,13 +227,12 @@ namespace Machinations.GUI
             {
                 // Scales the offset so its larger axis equals halfRadius; with Radius 60 and
                 // offset (20, 10) the point is (30, 15).
+                // A point at the center has no direction and stays at the center.
                 onEdgePoint = new Point(Math.Sign(translatedPoint.X) * halfRadius,
-                    Math.Sign(translatedPoint.X) * (halfRadius * translatedPoint.Y) / translatedPoint.X);
+                    translatedPoint.X == 0 ? 0 : Math.Sign(translatedPoint.X) * (halfRadius * translatedPoint.Y) / translatedPoint.X);
             }
             else
             {
-                // If the offset is exactly zero this branch divides 0 by 0, so a point at the
-                // center gives NaN coordinates.
                 onEdgePoint = new Point(Math.Sign(translatedPoint.Y) * (halfRadius * translatedPoint.X) / translatedPoint.Y,
                     Math.Sign(translatedPoint.Y) * halfRadius);
             }

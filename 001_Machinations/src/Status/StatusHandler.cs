@@ -141,7 +141,7 @@ namespace Machinations.Status
             foreach (IUserComponentSchema ucSchema in SchemasWithStatuses())
             {
                 RestoreIfNeeded
-                    (m_memory[ucSchema].Last(status => status.Step <= step));
+                    (StatusAt(ucSchema, step));
             }
 
             foreach (GraphElement element in ElementsWithStatuses())
@@ -159,7 +159,7 @@ namespace Machinations.Status
                 }
                 else
                     RestoreIfNeeded                    
-                        (m_memory[element].Last(status => status.Step <= step));
+                        (StatusAt(element, step));
                     
             }
         }
@@ -198,12 +198,21 @@ namespace Machinations.Status
         }
 
         /// <summary>
+        /// The last snapshot at or before the step, or null for an element added after it, which
+        /// is then left as it is.
+        /// </summary>
+        private IElementStatus StatusAt(object element, int step)
+        {
+            return m_memory.TryGetValue(element, out var statuses) ? statuses.LastOrDefault(status => status.Step <= step) : null;
+        }
+
+        /// <summary>
         /// A restore happens only when the live state differs from the snapshot, which avoids
         /// needless setter calls.
         /// </summary>
         private void RestoreIfNeeded(IElementStatus lastStatus)
         {
-            if (lastStatus.NeedNewStatus()) lastStatus.Restore();
+            if (lastStatus != null && lastStatus.NeedNewStatus()) lastStatus.Restore();
         }
     }
 

@@ -358,10 +358,10 @@ namespace Machinations.UserComponents
 
         public InnerInOut CreateInOut(Point position, bool? input = null, int? inOutNumber = null)
         {
-            // The counter advances even when an explicit number is given, so later automatic
-            // numbers stay above it.
+            // The counter advances even when an explicit number is given, and past that number,
+            // so later automatic numbers stay above it.
             var inOut = new InnerInOut(this, position, inOutNumber ?? m_nextInOutNumber);
-            m_nextInOutNumber++;
+            m_nextInOutNumber = Math.Max(m_nextInOutNumber, inOut.InOutNumber) + 1;
             m_innerInOuts.Add(inOut);
             // Adds the in/out to the graph of the currently chosen card only.
             m_currentCard.GetInternalGraph(0, true).AddElement(inOut);

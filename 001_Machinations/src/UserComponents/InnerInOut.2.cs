@@ -177,7 +177,9 @@ namespace Machinations.UserComponents
                 {
                     foreach (var inputConnection in innerConnection.Inputs.Cast<MachinationsConnection>())
                     {
-                        inputConnection.Start.AddOutput(inputConnection);
+                        // The same inputs are visited once for each merged connection.
+                        if (!inputConnection.Start.Outputs.Contains(inputConnection))
+                            inputConnection.Start.AddOutput(inputConnection);
                     }
                 }
             }

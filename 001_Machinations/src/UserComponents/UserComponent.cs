@@ -201,6 +201,8 @@ namespace Machinations.UserComponents
         /// </summary>
         protected virtual void AddInOutsAfterLoad()
         {
+            // The list is rebuilt, so a repeated read does not list an in/out twice.
+            m_innerInOuts.Clear();
             foreach (InnerInOut inner in m_internalGraph.Elements.OfType<InnerInOut>())
             {
                 inner.UserComponent = this;
@@ -336,9 +338,9 @@ namespace Machinations.UserComponents
                 ? new InnerInOut(this, position, inOutNumber ?? m_nextInOutNumber)
                 : new InnerInOut(this, position, inOutNumber ?? m_nextInOutNumber, input.Value);
 
-            // The counter advances even when an explicit number is given, so numbers that were
-            // used are never handed out again.
-            m_nextInOutNumber++;
+            // The counter advances even when an explicit number is given, and past that number,
+            // so numbers that were used are never handed out again.
+            m_nextInOutNumber = Math.Max(m_nextInOutNumber, innerInOut.InOutNumber) + 1;
             m_innerInOuts.Add(innerInOut);
             m_internalGraph.AddElement(innerInOut);
             return innerInOut;

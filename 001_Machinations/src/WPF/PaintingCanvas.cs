@@ -273,11 +273,11 @@ namespace Machinations.WPF {
             var inOutViews = componentView.InOutOuterViews.ToList();
             inOutViews.ForEach(AddObjectView);
             // The closure captures inOutViews, so each InOutChanged deletes the outer views shown
-            // before the change and then stores the current list. It does not add the new views to
-            // the canvas itself.
+            // before the change, then stores the current list and adds its views to the canvas.
             componentView.InOutChanged += () => {
                 inOutViews.ForEach(DeleteObject);
                 inOutViews = componentView.InOutOuterViews.ToList();
+                inOutViews.ForEach(AddObjectView);
             };
         }
 
@@ -830,8 +830,7 @@ namespace Machinations.WPF {
             LoadElementsUnderMouse();
             if (m_objectsUnderMouse.Any() && (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))) {
                 // A Ctrl-click toggles selection: when every object under the mouse is already
-                // selected, they are all unselected; otherwise they are added, which can create
-                // duplicates in SelectedObjects.
+                // selected, they are all unselected; otherwise those not yet selected are added.
                 if (m_objectsUnderMouse.All(SelectedObjects.Contains)) {
                     m_objectsUnderMouse.ForEach(delegate(IObjectView o) {
                         SelectedObjects.Remove(o);
@@ -839,7 +838,7 @@ namespace Machinations.WPF {
                     });
                 }
                 else {
-                    SelectedObjects.AddRange(m_objectsUnderMouse);
+                    SelectedObjects.AddRange(m_objectsUnderMouse.Except(SelectedObjects).ToList());
                     m_objectsUnderMouse.ForEach(o => o.Selected = ViewSelectionMode.Selected);
                     m_componentsSettings.HideSettings(SelectedObjects);
                 }
@@ -910,8 +909,9 @@ namespace Machinations.WPF {
                         }
                         catch (NotImplementedException) {
                             MessageBox.Show("k tomuto bodu nelze hranu připojit");
-                            // On a failed attach the method returns early, so m_draggedElements is
-                            // not cleared.
+                            // On a failed attach the drag ends too, so the point stops following
+                            // the mouse.
+                            m_draggedElements.Clear();
                             return;
                         }
                     }

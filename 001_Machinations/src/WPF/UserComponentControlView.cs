@@ -189,7 +189,7 @@ namespace Machinations.WPF
                 ButtonChecked?.Invoke();
             }
             else
-                m_checkedButton = null;
+                UncheckButton();
         }
 
         //not thread safe

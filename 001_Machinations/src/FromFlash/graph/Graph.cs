@@ -91,10 +91,14 @@ namespace Machinations.FromFlash.graph {
 			m_elements = validElements;
 		}
 
+		/// <summary>
+		/// A document has one root, so the elements are written into a "graph" element.
+		/// </summary>
 		public virtual XmlDocument GenerateXml() {
 			SortAndSetIds();
 			var document = new XmlDocument();
-			m_elements.ForEach(element => document.AppendChild(element.GenerateXml(document)));
+			var root = document.AppendChild(document.CreateElement("graph"));
+			m_elements.ForEach(element => root.AppendChild(element.GenerateXml(document)));
 			return document;
 		}
 

@@ -136,14 +136,11 @@ namespace Machinations.FromFlash.graph
                 var items = m_description.Values.Where(v => !v.Equals("")).ToList();
                 if (!items.Any()) return "";
                 var result = new System.Text.StringBuilder();
-                // The comma is left off by comparing each item with the last one as a string. If
-                // an earlier entry has the same text as the last, it loses its comma too, for
-                // example "A","B","A" gives "AB,A".
-                var last = items.Last();
-                foreach (var item in items)
+                // Every item but the last is followed by a comma, so "A","B","A" gives "A,B,A".
+                for (var i = 0; i < items.Count; i++)
                 {
-                    result.Append(item);
-                    if (!item.Equals(last)) result.Append(",");
+                    result.Append(items[i]);
+                    if (i < items.Count - 1) result.Append(",");
                 }
                 return result.ToString();
             }
@@ -437,8 +434,9 @@ namespace Machinations.FromFlash.graph
         public string GetMMExp()
         {
             var exp = "";
-            // Only ChangeValue state inputs contribute. Terms are joined with no operator, for
-            // example labels "2" and "3" from element4 and element7 give "2*element43*element7".
+            // Only ChangeValue state inputs contribute. Their labels start with a sign, which joins
+            // the terms, for example "+2" and "-3" from element4 and element7 give
+            // "+2*element4-3*element7".
             m_inputs.ForEach(input =>
             {
                 if (input is StateConnection sc)

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Xml;
 using Machinations.UserComponents;
 
@@ -25,12 +26,13 @@ namespace Machinations.FromFlash.graph {
 		public override XmlDocument GenerateXml() {
 			SortAndSetIds();
 			var document = new XmlDocument();
-			m_elements.ForEach(element => document.AppendChild(element.GenerateXml(document)));
+			var root = document.AppendChild(document.CreateElement("graph"));
+			m_elements.ForEach(element => root.AppendChild(element.GenerateXml(document)));
 			// The returned document comes from the base method, and the component's inner inputs
-			// and outputs are appended after the elements.
+			// and outputs that are not among the elements are appended after them.
 			var compDoc = base.GenerateXml();
-			foreach (var inner in m_userComponent.InnerInOuts) {
-				compDoc.AppendChild(inner.GenerateXml(compDoc));
+			foreach (var inner in m_userComponent.InnerInOuts.Except(m_elements)) {
+				compDoc.DocumentElement.AppendChild(inner.GenerateXml(compDoc));
 			}
 			return compDoc;
 		}

@@ -127,8 +127,8 @@ namespace Machinations.FromFlash.utils
 
         public static string SafeSubstring(this string s, int startIndex, int length)
         {
-            // Returns null also when the range ends exactly at the string end, not only past it.
-            if (startIndex + length >= s.Length)
+            // Returns null when the range runs past the string end.
+            if (startIndex + length > s.Length)
             {
                 return null;
             }

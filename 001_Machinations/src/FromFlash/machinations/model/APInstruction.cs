@@ -254,7 +254,10 @@ namespace Machinations.FromFlash.machinations.model {
         private void ChangeRegister(int d) {
             var graph = m_artifitialPlayer.Graph as MachinationsGraph;
             if (m_parameters.Count > 0 && graph != null) {
-                Register register = graph.FindNodeByCaptionAndColor(m_parameters[0], m_artifitialPlayer.Color) as Register;
+                // With colour coding off, the colour is ignored, as in the other lookups.
+                Register register = (graph.ColorCoding
+                    ? graph.FindNodeByCaptionAndColor(m_parameters[0], m_artifitialPlayer.Color)
+                    : graph.FindNodeByCaption(m_parameters[0])) as Register;
                 // Only interactive registers can be changed. Each change moves the register by one
                 // ValueStep in the given direction.
                 if (register != null && register.ActivationMode == ActivationMode.Interactive) {
@@ -288,7 +291,9 @@ namespace Machinations.FromFlash.machinations.model {
         private void ActivateAp() {
             var graph = m_artifitialPlayer.Graph as MachinationsGraph;
             if (m_parameters.Count > 0 && graph != null) {
-                MachinationsNode mn = graph.FindNodeByCaptionAndColor(m_parameters[m_counter], m_artifitialPlayer.Color);
+                MachinationsNode mn = graph.ColorCoding
+                    ? graph.FindNodeByCaptionAndColor(m_parameters[m_counter], m_artifitialPlayer.Color)
+                    : graph.FindNodeByCaption(m_parameters[m_counter]);
                 m_counter++;
                 m_counter = m_counter % (m_parameters.Count);
                 (mn as ArtificialPlayer)?.Activate();

@@ -58,7 +58,7 @@ namespace Machinations.FromFlash.machinations.model
 				}
 				// Digits and dots join into one number; any other character is one token.
 				// Characters that are neither operators nor variables are dropped.
-				if (actual.Length == 0 && !(c == '\r'))
+				if (actual.Length == 0)
 				{
 					if (IsOperator(c.ToString())) list.Add(c.ToString());
 					if (IsVariable(c.ToString()))
@@ -87,14 +87,19 @@ namespace Machinations.FromFlash.machinations.model
 			{
 				if (list[i] == "-")
 				{
-					// A minus at the start or after an operator is folded into the following
-					// number, e.g. 3*-2 becomes 3, *, -2.
-					if (i == 0 || IsOperator(list[i - 1]))
+					// A minus at the start or after an operator other than ")" is folded into the
+					// following number, e.g. 3*-2 becomes 3, *, -2. Before a letter or a group it
+					// becomes (-1 * ...), e.g. b/-a becomes b, /, (, -1, *, a, ).
+					if (i == 0 || (IsOperator(list[i - 1]) && list[i - 1] != ")"))
 					{
 						double d;
-						if (double.TryParse(list[i+1], out d))
+						if (double.TryParse(list[i+1], NumberStyles.Number, CultureInfo.InvariantCulture, out d))
 						{
-							list[i+1] = (d*-1).ToString();
+							list[i+1] = (d*-1).ToString(CultureInfo.InvariantCulture);
+						}
+						else if (IsVariable(list[i+1]) || list[i+1] == "(")
+						{
+							NegateNext(list, i);
 						}
 						list.RemoveAt(i);
 						continue;
@@ -102,9 +107,9 @@ namespace Machinations.FromFlash.machinations.model
 				}
 				if (list[i] == "D")
 				{
-					// A bare D rolls one die: "D6" becomes 1 D 6. Adding 2 to i skips both the
-					// inserted 1 and the D.
-					if (i == 0 || IsOperator(list[i - 1]))
+					// A bare D rolls one die: "D6" becomes 1 D 6, while "(1+1)D6" keeps its count.
+					// Adding 2 to i skips both the inserted 1 and the D.
+					if (i == 0 || (IsOperator(list[i - 1]) && list[i - 1] != ")"))
 					{
 						list.Insert(i, "1");
 						i+=2;
@@ -150,6 +155,23 @@ namespace Machinations.FromFlash.machinations.model
 			}
 
 			return m_postFix;
+		}
+
+		/// <summary>
+		/// Wraps the token after the minus at index, or the group it opens, as (-1 * ...), so the
+		/// sign binds before any operator in front of the minus.
+		/// </summary>
+		internal static void NegateNext(List<string> list, int index)
+		{
+			int end = index + 1;
+			for (int depth = 0; end < list.Count; end++)
+			{
+				if (list[end] == "(") depth++;
+				else if (list[end] == ")") depth--;
+				if (depth == 0) break;
+			}
+			list.Insert(end + 1, ")");
+			list.InsertRange(index + 1, new[] { "(", "-1", "*" });
 		}
 
 		private static void GotOperator(string opThis, int precedence)

@@ -94,19 +94,19 @@ namespace Machinations.FromFlash.machinations.model
             {
                 if (list[i] == "-")
                 {
-                    // A unary minus is folded into a following number. Before anything else it
-                    // becomes -1 *, e.g. "-x" turns into -1, *, x.
-                    if (i == 0 || IsOperator(list[i - 1]))
+                    // A minus at the start or after an operator other than ")" is unary. It is
+                    // folded into a following number. Before anything else it becomes (-1 * ...)
+                    // around the next name or group, e.g. "a/-x" turns into a, /, (, -1, *, x, ).
+                    if (i == 0 || (IsOperator(list[i - 1]) && list[i - 1] != ")"))
                     {
                         double d;
-                        if (double.TryParse(list[i + 1], out d))
+                        if (double.TryParse(list[i + 1], NumberStyles.Any, CultureInfo.InvariantCulture, out d))
                         {
-                            list[i + 1] = (d * -1).ToString();
+                            list[i + 1] = (d * -1).ToString(CultureInfo.InvariantCulture);
                         }
                         else
                         {
-                            list.Insert(i+1, "-1");
-                            list.Insert(i+2, "*");
+                            MachinationsRegisterExpression.NegateNext(list, i);
                         }
                         list.RemoveAt(i);
                         continue;
@@ -130,7 +130,7 @@ namespace Machinations.FromFlash.machinations.model
                         GotOperator(item, 3);
                         break;
                     case "^":
-                        GotOperator(item, 4);
+                        GotOperator(item, 10);
                         break;
                     case "&":
                         GotOperator(item, 5);
@@ -206,7 +206,7 @@ namespace Machinations.FromFlash.machinations.model
                         opPrecedence = 3;
                         break;
                     case "^":
-                        opPrecedence = 4;
+                        opPrecedence = 10;
                         break;
                     case "&":
                         opPrecedence = 5;
