@@ -613,10 +613,7 @@ namespace Machinations.WPF {
                                         ReplaceOneSchema(modifiedSchema, sameSchema);
                                     }
                                 }
-                                // Unlike the other cases, this calls ComponentsChanged without a
-                                // null check, so it throws if no handler is attached, and the
-                                // outer catch swallows that.
-                                ComponentsChanged();
+                                ComponentsChanged?.Invoke();
                                 break;
                             case UcEditorClosedState.Delete:
                                 var schemViews =
@@ -635,14 +632,17 @@ namespace Machinations.WPF {
                             default:
                                 throw new ArgumentOutOfRangeException();
                         }
-                        if(ucEditor.EditedSchema.Type == UserComponentType.Card) CreatedCardsChanged.Invoke();
+                        if(ucEditor.EditedSchema.Type == UserComponentType.Card) CreatedCardsChanged?.Invoke();
                     }
                 }
                 else {
                     ucEditor.Show();
                 }
             }
-            catch (Exception) {}
+            catch (Exception) {
+                // A failure is shown, so an edit left half done is not taken for a success.
+                MessageBox.Show("Akce se nezdařila.", "Error");
+            }
         }
 
         /// <summary>
