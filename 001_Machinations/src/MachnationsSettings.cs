@@ -57,13 +57,10 @@ namespace Machinations {
         public string ComponentPath => MachinationsVariables.ComponentsDirectory;
 
         public void SaveComponentPath(string newPath) {
-            // The new path is written to the file, then the old in-memory value is restored, so
-            // the change only takes effect on next start.
-            var oldPath = MachinationsVariables.ComponentsDirectory;
-            MachinationsVariables.ComponentsDirectory = newPath;
+            // The new path is written to the file but not used in memory, so the change only
+            // takes effect on next start.
             m_savedComponentPath = newPath;
             SaveSettings();
-            MachinationsVariables.ComponentsDirectory = oldPath;
         }
 
         private void SaveSettings() {

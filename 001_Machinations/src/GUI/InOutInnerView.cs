@@ -31,13 +31,6 @@ namespace Machinations.GUI
             get { return 42; }
         }
 
-        public override void Dispose()
-        {
-            // Disposing the view also disposes the inner entry/exit model it wraps, which the base
-            // does once.
-            base.Dispose();
-        }
-
         public InnerInOut Model
         {
             get { return (InnerInOut) m_input; }
