@@ -20,8 +20,8 @@ namespace Machinations.GUI
         protected readonly MachinationsConnection m_model;
         protected Polyline m_polyline;
         protected Polyline m_arrowHead;
-        private IObjectView m_startPoint;
-        private IObjectView m_endPoint;
+        private IObjectView m_startView;
+        private IObjectView m_endView;
         protected int m_movingPointIndex;
 
         public virtual MachinationsConnection Model { get { return m_model; } }
@@ -119,8 +119,7 @@ namespace Machinations.GUI
             set
             {
                 m_selected = value;
-                var col = GetColor();
-                ColorSelf(col);
+                ColorSelf(GetColor());
             }
         }
 
@@ -148,8 +147,7 @@ namespace Machinations.GUI
                 }
 
                 m_highlighted = value;
-                var col = GetColor();
-                ColorSelf(col);
+                ColorSelf(GetColor());
             }
         }
 
@@ -230,13 +228,13 @@ namespace Machinations.GUI
         {
             m_model.Dispose();
             m_inputConnections.ForEach(ic => ic.RemoveEnd());
-            m_startPoint?.RemoveConnection(this, true); 
-            m_endPoint?.RemoveConnection(this, false); 
+            m_startView?.RemoveConnection(this, true); 
+            m_endView?.RemoveConnection(this, false); 
         }
 
         public void AddEndView(IObjectView view)
         {
-            m_endPoint = view;
+            m_endView = view;
         }
 
         /// <summary>
@@ -245,16 +243,16 @@ namespace Machinations.GUI
         /// </summary>
         public void RecalculateAfterLoaded()
         {
-            if (m_startPoint != null || Model.StartId == -1)
-                if (m_endPoint != null || Model.EndId == -1)
+            if (m_startView != null || Model.StartId == -1)
+                if (m_endView != null || Model.EndId == -1)
                 {
-                    if (m_startPoint != null)
-                        Model.Points[0] = m_startPoint.Position;
-                    if(m_endPoint != null)
+                    if (m_startView != null)
+                        Model.Points[0] = m_startView.Position;
+                    if(m_endView != null)
                         RecalculateEndPoint(Model.StartId != -1);
                     else
                     {
-                        if(m_startPoint != null)
+                        if(m_startView != null)
                             RecalculateStartPoint(false);
                         RecalculateArrow();
                     }
@@ -285,9 +283,9 @@ namespace Machinations.GUI
                     break;
                 }
 
-                Vector spline1 = (points[i + 1] - points[i]);
-                Vector spline2 = (selectedPoint - points[i]);
-                double angle = Math.Abs(Vector.AngleBetween(spline1, spline2));
+                Vector segment = (points[i + 1] - points[i]);
+                Vector toSelected = (selectedPoint - points[i]);
+                double angle = Math.Abs(Vector.AngleBetween(segment, toSelected));
                 if (angle < min_angle)
                 {
                     closestLineStartId = i;
@@ -304,12 +302,12 @@ namespace Machinations.GUI
         /// </summary>
         public void DetachMovingPoint()
         {
-            if(m_movingPointIndex == 0 && m_startPoint !=null)
+            if(m_movingPointIndex == 0 && m_startView !=null)
             {
-                m_startPoint.RemoveConnection(this, true);
-            } else if (m_movingPointIndex == Model.Points.Count-1 && m_endPoint != null)
+                m_startView.RemoveConnection(this, true);
+            } else if (m_movingPointIndex == Model.Points.Count-1 && m_endView != null)
             {
-                m_endPoint.RemoveConnection(this, false);
+                m_endView.RemoveConnection(this, false);
             }
         }
 
@@ -331,7 +329,7 @@ namespace Machinations.GUI
 
         public void AddStartView(IObjectView view)
         {
-            m_startPoint = view;
+            m_startView = view;
         }
 
         /// <summary>
@@ -352,8 +350,8 @@ namespace Machinations.GUI
                 if (Model.Points.Count == 2)
                 {
                     m_movingPointIndex = 1;
-                    if (m_endPoint != null)
-                        m_endPoint.RemoveConnection(this, false);
+                    if (m_endView != null)
+                        m_endView.RemoveConnection(this, false);
                 }
                 else m_movingPointIndex--;
             }
@@ -361,7 +359,7 @@ namespace Machinations.GUI
             {
                 if (Model.Points.Count == 2 && m_movingPointIndex == 1 && dragFinished == false)
                 {
-                    m_endPoint?.RemoveConnection(this,false); 
+                    m_endView?.RemoveConnection(this,false); 
                 }
             }
         }
@@ -378,12 +376,12 @@ namespace Machinations.GUI
 
         public void RemoveEnd()
         {
-            m_endPoint = null;
+            m_endView = null;
         }
 
         public void RemoveStart()
         {
-            m_startPoint = null;
+            m_startView = null;
         }
 
         /// <summary>
@@ -398,19 +396,17 @@ namespace Machinations.GUI
 
         public void MovePoint(Point p)
         {
-            Point newPoint = new Point(p.X, p.Y);
-
-            Model.Points[m_movingPointIndex] = newPoint;
+            Model.Points[m_movingPointIndex] = p;
             // Moving the second or the second-to-last vertex changes the angle at which the line
             // meets the attached view, so the end point on the view's edge is recomputed.
-            if (m_movingPointIndex == 1 && m_startPoint != null)
+            if (m_movingPointIndex == 1 && m_startView != null)
             {
-                Model.Points[0] = m_startPoint.LinePosition(p);
+                Model.Points[0] = m_startView.LinePosition(p);
             }
 
-            if (m_movingPointIndex == Model.Points.Count - 2 && m_endPoint != null)
+            if (m_movingPointIndex == Model.Points.Count - 2 && m_endView != null)
             {
-                Model.Points[Model.Points.Count-1] = m_endPoint.LinePosition(p);
+                Model.Points[Model.Points.Count-1] = m_endView.LinePosition(p);
             }
 
             // The arrowhead follows the last segment, whether or not the end is attached.
@@ -423,8 +419,8 @@ namespace Machinations.GUI
 
         public void RecalculateStartPoint(bool recalculateEnd =false)
         {
-            if (m_startPoint != null)
-                Model.Points[0] = m_startPoint.LinePosition(Model.Points[1]);
+            if (m_startView != null)
+                Model.Points[0] = m_startView.LinePosition(Model.Points[1]);
             if (recalculateEnd && Model.Points.Count >= 2)
             {
                 RecalculateEndPoint();
@@ -436,30 +432,30 @@ namespace Machinations.GUI
 
         public void RecalculateEndPoint(bool recalculateStart = false)
         {
-            if (m_endPoint != null)
+            if (m_endView != null)
             {
-                var newEndPoint = m_endPoint.LinePosition(Model.Points[Model.Points.Count - 2]);
+                var newEndPoint = m_endView.LinePosition(Model.Points[Model.Points.Count - 2]);
                 Model.Points[Model.Points.Count - 1] = newEndPoint;
                 // A (0,0) result is taken to mean the end view is not laid out yet, so the end is
                 // recomputed again when that view loads.
                 if (newEndPoint.Equals(new Point(0,0)))
                 {
-                    m_endPoint.OnLoaded += EndPointOnLoaded;
+                    m_endView.OnLoaded += EndViewOnLoaded;
                 }
             }
             
 
             RecalculateArrow();
-            if (recalculateStart && Model.Points.Count >= 2 && m_startPoint != null)
+            if (recalculateStart && Model.Points.Count >= 2 && m_startView != null)
             {
                 RecalculateStartPoint();
             }
 
-            if (!recalculateStart || m_startPoint == null)
+            if (!recalculateStart || m_startView == null)
                 RecalculateLabel();
         }
 
-        private void EndPointOnLoaded()
+        private void EndViewOnLoaded()
         {
             RecalculateEndPoint();
         }
@@ -503,8 +499,7 @@ namespace Machinations.GUI
 
         private void RecalculateLabel()
         {
-            var middlePoint = Model.GetMiddlePoint();
-            var newPosition = new Point(middlePoint.X, middlePoint.Y);
+            var newPosition = Model.GetMiddlePoint();
 
             // Roughly centres the text at about 3 units per character, for example 4 characters
             // shifts it left by 12. The description is placed just to the right of the label.
@@ -542,16 +537,16 @@ namespace Machinations.GUI
 
             double arrowLength = 10;
 
-            Vector unitVector = new Vector(direction.X / lengthOfLine * arrowLength, direction.Y / lengthOfLine * arrowLength);
+            Vector arrowVector = new Vector(direction.X / lengthOfLine * arrowLength, direction.Y / lengthOfLine * arrowLength);
 
             Matrix matrix = Matrix.Identity;
             matrix.Rotate(-45);
-            Vector unitVectorRotated = matrix.Transform(unitVector);
-            m_arrowHead.Points[0] = new Point(last.X - unitVectorRotated.X, last.Y - unitVectorRotated.Y);
+            Vector arrowVectorRotated = matrix.Transform(arrowVector);
+            m_arrowHead.Points[0] = new Point(last.X - arrowVectorRotated.X, last.Y - arrowVectorRotated.Y);
             Matrix matrix2 = Matrix.Identity;
             matrix2.Rotate(45);
-            Vector unitVectorRotated2 = matrix2.Transform(unitVector);
-            m_arrowHead.Points[2] = new Point(last.X - unitVectorRotated2.X, last.Y - unitVectorRotated2.Y);
+            Vector arrowVectorRotated2 = matrix2.Transform(arrowVector);
+            m_arrowHead.Points[2] = new Point(last.X - arrowVectorRotated2.X, last.Y - arrowVectorRotated2.Y);
 
         }
 
@@ -614,20 +609,20 @@ namespace Machinations.GUI
         
         private void HighlightSurr()
         {
-           if(m_endPoint != null)
-                m_endPoint.Highlighted = ViewHighlightMode.NextToHighlighted;
-           if(m_startPoint != null)
-                m_startPoint.Highlighted = ViewHighlightMode.NextToHighlighted;
+           if(m_endView != null)
+                m_endView.Highlighted = ViewHighlightMode.NextToHighlighted;
+           if(m_startView != null)
+                m_startView.Highlighted = ViewHighlightMode.NextToHighlighted;
            m_inputConnections.ForEach(i => i.Highlighted = ViewHighlightMode.NextToHighlighted);
         }
         
         private void UnHighlightSurr()
         {
             // An end can also be a connection, so this guards against clearing itself.
-            if(m_endPoint != null &&  m_endPoint != this)
-                 m_endPoint.Highlighted = ViewHighlightMode.None;
-            if(m_startPoint != null  && m_startPoint != this)
-                m_startPoint.Highlighted = ViewHighlightMode.None;
+            if(m_endView != null &&  m_endView != this)
+                 m_endView.Highlighted = ViewHighlightMode.None;
+            if(m_startView != null  && m_startView != this)
+                m_startView.Highlighted = ViewHighlightMode.None;
             
             m_inputConnections.ForEach(i => i.Highlighted = ViewHighlightMode.None);
         }

@@ -45,7 +45,7 @@ namespace Machinations.GUI
         UIElement UiElement { get; }
 
         /// <summary>
-        /// // Center position of object
+        /// Center position of object
         /// </summary>
         Point Position { get; }
 

@@ -9,9 +9,9 @@ namespace Machinations.GUI
     /// </summary>
     public class InOutInnerView : InOutView, IObjectView<InnerInOut>
     {
-        public InOutInnerView(InnerInOut input) : base(input)
+        public InOutInnerView(InnerInOut inOut) : base(inOut)
         {
-            base.Position = m_input.Position;
+            base.Position = m_inOut.Position;
         }
 
         public override System.Windows.Point Position
@@ -33,7 +33,7 @@ namespace Machinations.GUI
 
         public InnerInOut Model
         {
-            get { return (InnerInOut) m_input; }
+            get { return (InnerInOut) m_inOut; }
         }
     }
 }

@@ -9,11 +9,11 @@ namespace Machinations.GUI
     /// </summary>
     public class InOutOuterView : InOutView, IObjectView<OuterInOut>
     {
-        public InOutOuterView(OuterInOut input) : base(input)
+        public InOutOuterView(OuterInOut inOut) : base(inOut)
         {
         }
 
-        public InOutOuterView(OuterInOut input, Point position) : base(input)
+        public InOutOuterView(OuterInOut inOut, Point position) : base(inOut)
         {
             Position = position;
         }
@@ -25,6 +25,6 @@ namespace Machinations.GUI
         {
         }
 
-        public OuterInOut Model => (OuterInOut) m_input;
+        public OuterInOut Model => (OuterInOut) m_inOut;
     }
 }

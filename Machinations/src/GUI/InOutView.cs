@@ -7,11 +7,11 @@ namespace Machinations.GUI
 {
     public abstract class InOutView : PointObjectView
     {
-        protected readonly InOutBase m_input;
+        protected readonly InOutBase m_inOut;
 
-        protected InOutView(InOutBase input)
+        protected InOutView(InOutBase inOut)
         {
-            m_input = input;
+            m_inOut = inOut;
 
             // A square outline whose side is Radius, positioned by PointObjectView.
             var border = new Border
@@ -23,21 +23,21 @@ namespace Machinations.GUI
                 BorderThickness = new Thickness(4)
             };
             m_uiElement = border;
-            m_textBlock.Text = m_input.Name;
+            m_textBlock.Text = m_inOut.Name;
         }
 
         public override int Radius => 20;
 
         public override string Label
         {
-            get { return m_input.Name; }
+            get { return m_inOut.Name; }
             set
             {
                 // The label is written back to the model and redrawn only when the name actually
                 // changes.
-                if (m_input.Name != value)
+                if (m_inOut.Name != value)
                 {
-                    m_input.Name = value;
+                    m_inOut.Name = value;
                     base.Label = value;
                 }
             }
@@ -50,7 +50,7 @@ namespace Machinations.GUI
         public override void AddConnection(IConnectionView connectionView, bool start, bool withModel = true)
         {
             if (withModel)
-                connectionView.Model.ConnectToElement(m_input, start);
+                connectionView.Model.ConnectToElement(m_inOut, start);
             base.AddConnection(connectionView, start);
         }
 
@@ -60,12 +60,12 @@ namespace Machinations.GUI
         }
         public override Machinations.FromFlash.graph.GraphElement GetModelElement()
         {
-            return m_input;
+            return m_inOut;
         }
 
         public override void Dispose()
         {
-            m_input.Dispose();
+            m_inOut.Dispose();
             base.Dispose();
         }
     }

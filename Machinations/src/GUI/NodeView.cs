@@ -170,10 +170,10 @@ namespace Machinations.GUI
         {
             // A connection held by a simlink is handed to that simlink's view, so it is drawn to
             // the simlink, not to this node.
-            IObjectView exitNode = GetViewOrSimlink(connectionView.Model);
-            if (!ReferenceEquals(exitNode, this)) 
+            IObjectView targetView = GetViewOrSimlink(connectionView.Model);
+            if (!ReferenceEquals(targetView, this)) 
             {
-                exitNode.AddConnection(connectionView, start, withModel);
+                targetView.AddConnection(connectionView, start, withModel);
                 return;
             }
             

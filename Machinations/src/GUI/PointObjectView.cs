@@ -79,8 +79,7 @@ namespace Machinations.GUI
             set
             {
                 m_selected = value;
-                var col = GetBrushForSelection();
-                ColorView(col);
+                ColorView(GetBrushForSelection());
             }
         }
 
@@ -99,8 +98,7 @@ namespace Machinations.GUI
                 }
 
                 m_highlighted = value;
-                var col = GetBrushForSelection();
-                ColorView(col);
+                ColorView(GetBrushForSelection());
             }
         }
 
@@ -128,13 +126,11 @@ namespace Machinations.GUI
         public Point LinePosition(Point beforeLast)
         {
             var v = new Vector(beforeLast.X - m_position.X, beforeLast.Y - m_position.Y);
-            double startingPointVectorLength = GeometryUtils.PointDistance(beforeLast, m_position);
+            double distance = GeometryUtils.PointDistance(beforeLast, m_position);
 
             // Radius / 2 is integer division, then divided as a double.
-            double k = Radius / 2 / startingPointVectorLength;
-            var newStartPoint = new Point(m_position.X + k * v.X, m_position.Y + k * v.Y);
-
-            return newStartPoint;
+            double k = Radius / 2 / distance;
+            return new Point(m_position.X + k * v.X, m_position.Y + k * v.Y);
         }
 
         public virtual void AddConnection(IConnectionView connectionView, bool start, bool withModel = true)
@@ -185,30 +181,30 @@ namespace Machinations.GUI
 
         public Brush GetBrushForSelection()
         {
-            Brush col;
+            Brush brush;
             if (m_highlighted == ViewHighlightMode.Highlighted)
             {
-                col = Brushes.DarkKhaki;
+                brush = Brushes.DarkKhaki;
             } else if (m_highlighted == ViewHighlightMode.NextToHighlighted)
             {
-                col = Brushes.CadetBlue;
+                brush = Brushes.CadetBlue;
             }
             else
                 switch (m_selected)
                 {
                     case ViewSelectionMode.None:
-                        col = GetBrushForNormalSelection();
+                        brush = GetBrushForNormalSelection();
                         break;
                     case ViewSelectionMode.Selected:
-                        col = Brushes.Chartreuse;
+                        brush = Brushes.Chartreuse;
                         break;
                     case ViewSelectionMode.ClickedAndWaiting:
-                        col = Brushes.Aqua;
+                        brush = Brushes.Aqua;
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();
                 }
-            return col;
+            return brush;
         }
 
         protected virtual Brush GetBrushForNormalSelection()

@@ -336,14 +336,14 @@ namespace Machinations.GUI
             }
             );
             Image image;
-            CroppedBitmap resizedMapImage;
+            CroppedBitmap croppedBitmap;
             try
             {
                 // Crops the full canvas bitmap to the graph's bounding rectangle;
                 // ArgumentException, for example a rectangle outside the bitmap, falls back to an
                 // empty image.
-                resizedMapImage = new CroppedBitmap(m_paintingCanvas.CreateBitmap(), m_graph.GetRectangle());
-                image = new Image { Source = resizedMapImage };
+                croppedBitmap = new CroppedBitmap(m_paintingCanvas.CreateBitmap(), m_graph.GetRectangle());
+                image = new Image { Source = croppedBitmap };
             }
                 
             catch (ArgumentException)

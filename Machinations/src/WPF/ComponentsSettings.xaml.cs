@@ -268,7 +268,7 @@ namespace Machinations.WPF
                 var machinationsGraph = m_graph as MachinationsGraph;
                 // The graph's own collection is returned, so additions and removals of turn pools
                 // reach the ListView directly.
-                if (machinationsGraph != null) return ((MachinationsGraph) m_graph).TurnPools;
+                if (machinationsGraph != null) return machinationsGraph.TurnPools;
                 return new ObservableCollection<Pool>();
             }
             set
@@ -501,9 +501,9 @@ namespace Machinations.WPF
 				{
 					// The getter prefers the first connection in the selection. Only when there is
 					// none does it read the first object as a register.
-					var smth = SelectedObjects.OfType<IConnectionView>().FirstOrDefault();
+					var connectionView = SelectedObjects.OfType<IConnectionView>().FirstOrDefault();
 					// Label.Min is converted to int, so a fractional bound is rounded for display.
-					if (smth != null) return Convert.ToInt32(smth.Model.Label.Min);
+					if (connectionView != null) return Convert.ToInt32(connectionView.Model.Label.Min);
 					else return ((RegisterView)SelectedObjects.First()).Model.MinValue;
 				}
 			}
@@ -527,8 +527,8 @@ namespace Machinations.WPF
 				if (SelectedObjects == null || !SelectedObjects.Any()) return 0;
 				else
 				{
-					var smth = SelectedObjects.OfType<IConnectionView>().FirstOrDefault();
-					if (smth != null) return Convert.ToInt32(smth.Model.Label.Max);
+					var connectionView = SelectedObjects.OfType<IConnectionView>().FirstOrDefault();
+					if (connectionView != null) return Convert.ToInt32(connectionView.Model.Label.Max);
 					else return ((RegisterView)SelectedObjects.First()).Model.MaxValue;
 				}
 			}
@@ -831,25 +831,25 @@ namespace Machinations.WPF
                             }
                             else if (uiElement is ListView)
                             {
-                                var items = ((ListView) uiElement);
+                                var listView = (ListView) uiElement;
                                 // Re-read ItemsSource first so the loop below walks the graph's
                                 // current turn pools.
-                                items.GetBindingExpression(ItemsControl.ItemsSourceProperty)?.UpdateTarget();
+                                listView.GetBindingExpression(ItemsControl.ItemsSourceProperty)?.UpdateTarget();
                                 // Keep a copy of the selection, then empty the live list. Clearing
                                 // the ListView selection below raises Selector_OnSelectionChanged.
                                 // With SelectedObjects empty, that handler has nothing to write,
                                 // so the rebuild cannot overwrite the elements' TurnPools.
                                 var selectedObjects = SelectedObjects.ToList();
                                 SelectedObjects.Clear();
-                                items.SelectedItems.Clear();
-                                for (var i = 0; i < items.Items.Count; i++)
+                                listView.SelectedItems.Clear();
+                                for (var i = 0; i < listView.Items.Count; i++)
                                 {
                                     // A pool shows as selected only when every selected element
                                     // already has it in its TurnPools. If only some elements have
                                     // it, it stays unselected.
-                                    if (selectedObjects.All(o => ((IEnumerable<object>) o.GetModelElement().TurnPools).Contains(items.Items[i])))
+                                    if (selectedObjects.All(o => ((IEnumerable<object>) o.GetModelElement().TurnPools).Contains(listView.Items[i])))
                                     {
-                                        items.SelectedItems.Add(items.Items[i]);
+                                        listView.SelectedItems.Add(listView.Items[i]);
                                     }
                                 }
                                 

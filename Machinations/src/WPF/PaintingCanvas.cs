@@ -105,18 +105,18 @@ namespace Machinations.WPF {
 
                     // Canvas sizes are clamped to 300–3000. For example, 5000 becomes 3000 and 100
                     // becomes 300.
-                    var asd = Math.Max(value, 300);
-                    asd = Math.Min(asd, 3000);
-                    machGraph.Width = Convert.ToInt32(asd);
+                    var graphWidth = Math.Max(value, 300);
+                    graphWidth = Math.Min(graphWidth, 3000);
+                    machGraph.Width = Convert.ToInt32(graphWidth);
 
                     OnPropertyChanged(nameof(CanvasWidth));
                     OnPropertyChanged(nameof(ViewBoxWidth));
                     return;
                 }
                 if (m_canvasWidth == value) return;
-                var xasd = Math.Max(value, 300);
-                xasd = Math.Min(xasd, 3000);
-                m_canvasWidth = xasd;
+                var canvasWidth = Math.Max(value, 300);
+                canvasWidth = Math.Min(canvasWidth, 3000);
+                m_canvasWidth = canvasWidth;
 
                 OnPropertyChanged(nameof(CanvasWidth));
                 OnPropertyChanged(nameof(ViewBoxWidth));
@@ -128,18 +128,18 @@ namespace Machinations.WPF {
             set {
                 if (m_graph is MachinationsGraph) {
                     var machGraph = (MachinationsGraph)m_graph;
-                    var asd = Math.Max(value, 300);
-                    asd = Math.Min(asd, 3000);
-                    machGraph.Height = Convert.ToInt32(asd);
+                    var graphHeight = Math.Max(value, 300);
+                    graphHeight = Math.Min(graphHeight, 3000);
+                    machGraph.Height = Convert.ToInt32(graphHeight);
 
                     OnPropertyChanged(nameof(CanvasHeight));
                     OnPropertyChanged(nameof(ViewBoxHeight));
                     return;
                 }
                 if (m_canvasHeight == value) return;
-                var xasd = Math.Max(value, 300);
-                xasd = Math.Min(xasd, 3000);
-                m_canvasHeight = xasd;
+                var canvasHeight = Math.Max(value, 300);
+                canvasHeight = Math.Min(canvasHeight, 3000);
+                m_canvasHeight = canvasHeight;
 
                 OnPropertyChanged(nameof(CanvasHeight));
                 OnPropertyChanged(nameof(ViewBoxHeight));
@@ -191,7 +191,7 @@ namespace Machinations.WPF {
         }
         public MachinationsGraph BaseGraph { get; set; }
         public MachinationsGraph AlwaysMachinationsGraph {
-            get { return m_graph is MachinationsGraph ? (MachinationsGraph) m_graph : BaseGraph; }
+            get { return m_graph as MachinationsGraph ?? BaseGraph; }
         }
 
         public int ScrollViewerWidth {
@@ -503,32 +503,32 @@ namespace Machinations.WPF {
             if (m_objectsUnderMouse.Count == 1) {
                 // Outside a MachinationsGraph, EditDisabled counts as "running" when deciding
                 // which menu items to offer.
-                var running = m_graph is MachinationsGraph ? ((MachinationsGraph)m_graph).Running : EditDisabled;
+                var running = (m_graph as MachinationsGraph)?.Running ?? EditDisabled;
                 var first = m_objectsUnderMouse.Single();
                 var view = first as INodeView<MachinationsNode>;
                 if (view != null && !running) {
-                    var createSimlinkViw = new MenuItem {
+                    var createSimlinkItem = new MenuItem {
                         Header = "Create simlink",
                     };
-                    createSimlinkViw.Click += delegate {
-                        var sView = view.CreateSimlinkView();
-                        AddObjectView(sView);
+                    createSimlinkItem.Click += delegate {
+                        var newSimlinkView = view.CreateSimlinkView();
+                        AddObjectView(newSimlinkView);
                     };
                     // A new ContextMenu is built here, so any items added earlier are dropped.
                     contextMenu = new ContextMenu();
-                    contextMenu.Items.Add(createSimlinkViw);
+                    contextMenu.Items.Add(createSimlinkItem);
                 }
                 var simlinkView = first as SimlinkView;
                 if (simlinkView != null && !running) {
-                    var createSimlinkViw = new MenuItem {
+                    var createSimlinkItem = new MenuItem {
                         Header = "Create simlink",
                     };
-                    createSimlinkViw.Click += delegate {
-                        var sView = simlinkView.CreateSimlinkView();
-                        AddObjectView(sView);
+                    createSimlinkItem.Click += delegate {
+                        var newSimlinkView = simlinkView.CreateSimlinkView();
+                        AddObjectView(newSimlinkView);
                     };
                     contextMenu = new ContextMenu();
-                    contextMenu.Items.Add(createSimlinkViw);
+                    contextMenu.Items.Add(createSimlinkItem);
                 }
                 else if (m_objectsUnderMouse.Single() is IComponentView) {
                     contextMenu = CreateMenuForUserComponent(running ? "View component" : "Edit component");
@@ -536,14 +536,14 @@ namespace Machinations.WPF {
             }
             else if (m_graph is UserComponentGraph && !m_editDisabled) {
                 var position = Mouse.GetPosition(RealCanvas);
-                var view = new MenuItem {
+                var addInOutItem = new MenuItem {
                         Header = "Add InOut"
                 };
-                view.Click += delegate { 
+                addInOutItem.Click += delegate { 
                     var inOutView = new InOutInnerView(((UserComponentGraph)m_graph).Component.CreateInOut(position));
                     AddInOutView(inOutView);
                 };
-                contextMenu.Items.Add(view);
+                contextMenu.Items.Add(addInOutItem);
             }
             RealCanvas.ContextMenu = contextMenu;
         }
@@ -616,15 +616,15 @@ namespace Machinations.WPF {
                                 ComponentsChanged?.Invoke();
                                 break;
                             case UcEditorClosedState.Delete:
-                                var schemViews =
+                                var schemaViews =
                                     m_views.Values.OfType<IComponentView>()
                                         .Where(cv =>
                                             cv.Model.GetUcScheme()
                                                 .SameSchema(m_editedComponent.Model.GetUcScheme()))
                                         .ToList();
-                                schemViews.ForEach(tr => {
-                                    tr.BeforeDelete();
-                                    DeleteObject(tr);
+                                schemaViews.ForEach(componentView => {
+                                    componentView.BeforeDelete();
+                                    DeleteObject(componentView);
                                 });
                                 ucEditor.EditedSchema.DeleteXmlTemplate();
                                 ComponentsChanged?.Invoke();
@@ -650,17 +650,17 @@ namespace Machinations.WPF {
         /// new instance is similar to the old one, its view is passed to BeforeDelete so state can
         /// be carried over; otherwise null is passed.
         /// </summary>
-        void ReplaceOneSchema(IUserComponentSchema newComponent, IUserComponentSchema oldSchema) {
+        void ReplaceOneSchema(IUserComponentSchema newSchema, IUserComponentSchema oldSchema) {
             // A snapshot of the instances is taken first, because DeleteObject below changes the
             // instance lists while the loop runs.
             var instances = new HashSet<IUserComponentInstance>(oldSchema.GetInstances());
-            var insertViews =
+            var oldViews =
                     m_views.Values.OfType<IComponentView>().Where(v => instances.Contains(v.Model)).ToList();
-            foreach (var insertView in insertViews) {
-                var newView = AddComponentInstanceToGraph(insertView.Position, newComponent.GetNewUcInstance(insertView.Model));
-                var saveComponent = newView.Model.IsSimilar(insertView.Model) ? newView : null;
-                insertView.BeforeDelete(saveComponent);
-                DeleteObject(insertView);
+            foreach (var oldView in oldViews) {
+                var newView = AddComponentInstanceToGraph(oldView.Position, newSchema.GetNewUcInstance(oldView.Model));
+                var saveComponent = newView.Model.IsSimilar(oldView.Model) ? newView : null;
+                oldView.BeforeDelete(saveComponent);
+                DeleteObject(oldView);
             }
 
         }
@@ -781,11 +781,11 @@ namespace Machinations.WPF {
                 // A schema not yet in this graph is cloned first, so the palette entry itself is
                 // never placed into the graph.
                 if (!m_graph.UserComponents.Contains(schema)) {
-                    var tmpSchema = ((IUserComponentSchema)m_insertedObject).Clone();
-                    tmpSchema.UpdateOuters();
+                    var clonedSchema = schema.Clone();
+                    clonedSchema.UpdateOuters();
                     AddComponentInstanceToGraph(point,
-                        tmpSchema.GetNewUcInstance());
-                    if (((IUserComponentSchema) m_insertedObject).Type == UserComponentType.Card) {
+                        clonedSchema.GetNewUcInstance());
+                    if (schema.Type == UserComponentType.Card) {
                         CreatedCardsChanged.Invoke();
                     }
                 }
@@ -849,7 +849,7 @@ namespace Machinations.WPF {
                 if (connection != null) {
                     var point = Mouse.GetPosition(RealCanvas);
                     connection.ClickOn(point);
-                    m_draggedElements.Add((IObjectView) connection);
+                    m_draggedElements.Add(connection);
                     SelectObjects(new[] {(IObjectView) connection});
                     m_dragLast = point;
                     m_dragLast = Mouse.GetPosition(RealCanvas);
@@ -879,33 +879,33 @@ namespace Machinations.WPF {
         void SelectModeLeftUp() {
             if (m_draggedElements.Any()) {
                 if (m_draggedElements.Count == 1 && m_draggedElements.First() is IConnectionView) {
-                    var draggedSimlink = (IConnectionView)m_draggedElements.First();
+                    var draggedConnection = (IConnectionView)m_draggedElements.First();
                     var current = Mouse.GetPosition(RealCanvas);
                     // Releasing at the point where the press happened counts as a click. It
                     // removes a middle point of the connection but never its first or last point.
                     if (current.Equals(m_dragLast)) {//click
-                        if (!draggedSimlink.MovingPointIsLast() && !draggedSimlink.MovingPointIsFirst()) {
-                            draggedSimlink.RemovePoint(true);
+                        if (!draggedConnection.MovingPointIsLast() && !draggedConnection.MovingPointIsFirst()) {
+                            draggedConnection.RemovePoint(true);
                         }
                         m_draggedElements.Clear();
                         return;
                     }
-                    draggedSimlink.DetachMovingPoint();
+                    draggedConnection.DetachMovingPoint();
                     LoadElementsUnderMouse();
                     var targetView =
-                        m_objectsUnderMouse.Except(new[] { draggedSimlink })
+                        m_objectsUnderMouse.Except(new[] { draggedConnection })
                             .FirstOrDefault();
                     // Middle points are only moved. Only a first or last point dropped onto
                     // another object attaches that end of the connection to it.
-                    if (targetView == null || !draggedSimlink.MovingPointIsFirst() && !draggedSimlink.MovingPointIsLast()) {
-                        draggedSimlink.MovePoint(current);
+                    if (targetView == null || !draggedConnection.MovingPointIsFirst() && !draggedConnection.MovingPointIsLast()) {
+                        draggedConnection.MovePoint(current);
                     }
                     else {
-                        var isLast = draggedSimlink.MovingPointIsLast();
+                        var isLast = draggedConnection.MovingPointIsLast();
                         try {
-                            targetView.AddConnection(draggedSimlink, !isLast, true);
-                            if(isLast) draggedSimlink.RecalculateEndPoint();
-                            else draggedSimlink.RecalculateStartPoint();
+                            targetView.AddConnection(draggedConnection, !isLast, true);
+                            if(isLast) draggedConnection.RecalculateEndPoint();
+                            else draggedConnection.RecalculateStartPoint();
                         }
                         catch (NotImplementedException) {
                             MessageBox.Show("k tomuto bodu nelze hranu připojit");

@@ -69,9 +69,9 @@ namespace Machinations.WPF
             // enabled; any element class other than converter, pool or source falls under Others.
             Actions.Filter = o =>
             {
-                var l = (ActionLog) o;
+                var actionLog = (ActionLog) o;
                 bool show;
-                switch (l.Mode)
+                switch (actionLog.Mode)
                 {
                     case ActivationMode.Automatic:
                         show = m_showAutomatic;
@@ -94,7 +94,7 @@ namespace Machinations.WPF
                 if (!show)
                     return false;
 
-                switch (l.ElementClass)
+                switch (actionLog.ElementClass)
                 {
                     case NodeClass.Converter:
                         return m_showConverters;

@@ -69,28 +69,28 @@ namespace Machinations.WPF
             // throwing.
             Directory.CreateDirectory(MachinationsVariables.ComponentsDirectory);
 
-            var componentsDirs = Directory.GetFiles(MachinationsVariables.ComponentsDirectory);
+            var componentFiles = Directory.GetFiles(MachinationsVariables.ComponentsDirectory);
 
-            var notLoadedI = new StringBuilder();
+            var notLoaded = new StringBuilder();
 
-            foreach (var name in componentsDirs)
+            foreach (var fileName in componentFiles)
             {
                 try
                 {
-                    if (m_cards.All(uc => uc.Name != name) && m_userComponents.All(uc => uc.Name != name))
+                    if (m_cards.All(uc => uc.Name != fileName) && m_userComponents.All(uc => uc.Name != fileName))
                     {
                         var doc = new XmlDocument();
                         // With no resolver, DTDs and external entities referenced by a component
                         // file are not fetched while loading.
                         doc.XmlResolver = null;
-                        doc.Load(name);
+                        doc.Load(fileName);
                         var rootElement = doc.DocumentElement;
                         // The root element decides which list a file joins. Any other root throws,
                         // so the file is reported as not loaded.
                         if (rootElement.Name.Equals("ComponentTemplate"))
-                            m_userComponents.Add(new UserComponent(name));
+                            m_userComponents.Add(new UserComponent(fileName));
                         else if (rootElement.Name.Equals("CardsTemplate"))
-                            m_cards.Add(new Cards(name));
+                            m_cards.Add(new Cards(fileName));
                         else
                             throw new ArgumentException();
                     }
@@ -99,12 +99,12 @@ namespace Machinations.WPF
                 {
                     // Any failure for one file is recorded and the loop continues. All bad paths
                     // are shown together in a single message.
-                    notLoadedI.AppendLine(name);
+                    notLoaded.AppendLine(fileName);
                 }
             }
 
-            if (notLoadedI.Length > 0)
-                MessageBox.Show("Unable to load components: " + Environment.NewLine + notLoadedI);
+            if (notLoaded.Length > 0)
+                MessageBox.Show("Unable to load components: " + Environment.NewLine + notLoaded);
         }
 
         /// <summary>
