@@ -17,7 +17,7 @@ namespace Machinations.Description
         public const int ForwardOnlyOrder = 3;
         public const int HasPoolTurnsOrder = 5;
         public const int IsPoolTurnOrder = 6;
-        public const int CanFireTwice = 7;
+        public const int CanFireTwiceOrder = 7;
         public const int DiceSymbolOrder = 8;
 
         #region pretty names definitions

@@ -450,12 +450,12 @@ namespace Machinations.WPF
 				else
 				{
 					var firstSelected = (PoolView)SelectedObjects.First();
-					return firstSelected.Model.TurnPoolIsNormal;
+					return firstSelected.Model.TurnPoolMode;
 				}
 			}
 			set
 			{
-                SelectedObjects.ForEach(so => ((PoolView)so).Model.TurnPoolIsNormal = value);
+                SelectedObjects.ForEach(so => ((PoolView)so).Model.TurnPoolMode = value);
 			}
 		}
 

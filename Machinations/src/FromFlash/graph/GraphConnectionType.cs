@@ -15,10 +15,10 @@ namespace Machinations.FromFlash.graph {
 		}
 
 		public static Machinations.FromFlash.machinations.model.MachinationsConnection GetConnectionFromClass(
-			ConnectionClass connectionClass, MergedConnectionKey? mcc = null) {
+			ConnectionClass connectionClass, MergedConnectionKey? mergedConnectionKey = null) {
 			// Without a merged key a plain connection is built; with one the merged variant
 			// holding that key.
-			if (mcc == null) {
+			if (mergedConnectionKey == null) {
 				switch(connectionClass) {
 					case ConnectionClass.ResourceConnection:
 						return new Machinations.FromFlash.machinations.model.ResourceConnection();
@@ -33,9 +33,9 @@ namespace Machinations.FromFlash.graph {
 			else {
 				switch(connectionClass) {
 					case ConnectionClass.ResourceConnection:
-						return new Machinations.FromFlash.machinations.model.MergedResourceConnection(mcc.Value);
+						return new Machinations.FromFlash.machinations.model.MergedResourceConnection(mergedConnectionKey.Value);
 					case ConnectionClass.StateConnection:
-						return new Machinations.FromFlash.machinations.model.MergedStateConnection(mcc.Value);
+						return new Machinations.FromFlash.machinations.model.MergedStateConnection(mergedConnectionKey.Value);
 					default:
 						throw new ArgumentOutOfRangeException(nameof(connectionClass), connectionClass, null);
 				}

@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Xml;
 using Machinations.Annotations;
+using Machinations.Description;
 using Machinations.FromFlash.machinations.model;
 using Machinations.UserComponents;
 
@@ -252,12 +253,12 @@ namespace Machinations.FromFlash.graph
         {
             if (m_turnPools.Any())
             {
-                // Key 5 orders the turn pool part among the description parts. Each pool becomes
-                // the first two characters of its caption, or "TP" when the caption has two
-                // characters or fewer, for example "Gold" and "AB" give "Go,TP".
-                DescriptionChange(5, string.Join(",", m_turnPools.Select(tp => tp.Caption.Length > 2 ? tp.Caption.Substring(0, 2) : "TP")));
+                // HasPoolTurnsOrder orders the turn pool part among the description parts. Each
+                // pool becomes the first two characters of its caption, or "TP" when the caption
+                // has two characters or fewer, for example "Gold" and "AB" give "Go,TP".
+                DescriptionChange(NodesDescription.HasPoolTurnsOrder, string.Join(",", m_turnPools.Select(tp => tp.Caption.Length > 2 ? tp.Caption.Substring(0, 2) : "TP")));
             } 
-            else DescriptionChange(5);
+            else DescriptionChange(NodesDescription.HasPoolTurnsOrder);
 
             // Resets the flag before invoking, so a handler that reads Description does not fire
             // the event again.

@@ -251,7 +251,7 @@ namespace Machinations.FromFlash.machinations.model {
             }
         }
 
-        private void ChangeRegister(int d) {
+        private void ChangeRegister(int direction) {
             var graph = m_artifitialPlayer.Graph as MachinationsGraph;
             if (m_parameters.Count > 0 && graph != null) {
                 // With colour coding off, the colour is ignored, as in the other lookups.
@@ -261,7 +261,7 @@ namespace Machinations.FromFlash.machinations.model {
                 // Only interactive registers can be changed. Each change moves the register by one
                 // ValueStep in the given direction.
                 if (register != null && register.ActivationMode == ActivationMode.Interactive) {
-                    register.Interaction = d * register.ValueStep;
+                    register.Interaction = direction * register.ValueStep;
                     register.Fire();
                 }
             }

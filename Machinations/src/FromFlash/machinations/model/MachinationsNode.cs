@@ -116,8 +116,8 @@ namespace Machinations.FromFlash.machinations.model
 		{
 			// Description slot 1 holds the activation mode and slot 2 the pull mode. Both are
 			// dictionary lookups, so an enum value without an entry throws KeyNotFoundException.
-			this.DescriptionChange(1, NodesDescription.ActivationModeDescription[m_activationMode]);
-			this.DescriptionChange(2, NodesDescription.PullModeDescription[m_pullMode]);
+			this.DescriptionChange(NodesDescription.ActivationModeOrder, NodesDescription.ActivationModeDescription[m_activationMode]);
+			this.DescriptionChange(NodesDescription.PullModeOrder, NodesDescription.PullModeDescription[m_pullMode]);
 			base.UpdateDescription();
 		}
 
@@ -138,7 +138,7 @@ namespace Machinations.FromFlash.machinations.model
 		public override void ReadXml(XmlElement element)
 		{
 			base.ReadXml(element);
-			this.Color = (Color)ColorsUtils.GetColorFromString(element.GetAttribute("color"));
+			this.Color = ColorsUtils.GetColorFromString(element.GetAttribute("color"));
 			m_caption = element.GetAttribute("caption");
             Thickness = 2;
             // Parsing ignores case, but a missing or unknown attribute makes Enum.Parse throw.
@@ -146,13 +146,13 @@ namespace Machinations.FromFlash.machinations.model
             // Both spaced and unspaced spellings are accepted, plus "any". GenerateXml writes
             // PullMode.ToString().ToLower(), e.g. "pullall". Keys are case-sensitive, and a
             // missing attribute throws KeyNotFoundException.
-            Dictionary<string, PullMode> pullModePriority = new Dictionary<string, PullMode> {{"pull all", PullMode.PullAll}, {"pull any", PullMode.PullAny}, {"push all", PullMode.PushAll}, {"push any", PullMode.PushAny},
+            Dictionary<string, PullMode> pullModesByName = new Dictionary<string, PullMode> {{"pull all", PullMode.PullAll}, {"pull any", PullMode.PullAny}, {"push all", PullMode.PushAll}, {"push any", PullMode.PushAny},
                     {"pullall", PullMode.PullAll},
                     {"pullany", PullMode.PullAny},
                     {"pushall", PullMode.PushAll},
                     {"pushany", PullMode.PushAny},
                     {"any", PullMode.PullAny}};
-            PullMode = pullModePriority[element.GetAttribute("pullMode")];
+            PullMode = pullModesByName[element.GetAttribute("pullMode")];
 
 			// This must come after the activationMode parse, because interactive="1" overrides
 			// whatever mode was read there.
@@ -182,12 +182,12 @@ namespace Machinations.FromFlash.machinations.model
 		public virtual void CheckInhibition()
 		{
 			bool woudBeInhibited = false;
-			var inhibitors = 0;
-			int inputs2 = m_inputs.Count;
-			var problem = 0;
-			for (var o = 0; o < inputs2; o++)
+			var activeInputs = 0;
+			int inputCount = m_inputs.Count;
+			var pendingRequests = 0;
+			for (var i = 0; i < inputCount; i++)
 			{
-				StateConnection sconn = m_inputs[o] as StateConnection;
+				StateConnection sconn = m_inputs[i] as StateConnection;
 				if (sconn != null)
 				{
                     if (sconn.Label.Type != LabelType.Trigger 
@@ -199,7 +199,7 @@ namespace Machinations.FromFlash.machinations.model
                     }
                     if (this is Pool && !sconn.Inhibited && sconn.IsSetter())
                     {
-                        inhibitors++;
+                        activeInputs++;
                     }
                     if (sconn.Label.Type == LabelType.Trigger
                         && NodeClass == NodeClass.EndCondition
@@ -209,27 +209,27 @@ namespace Machinations.FromFlash.machinations.model
                         return;
                     }
                 }
-                ResourceConnection rconn = m_inputs[o] as ResourceConnection;
+                ResourceConnection rconn = m_inputs[i] as ResourceConnection;
 				if (rconn != null)
 				{
                     if (!rconn.Inhibited)
                     {
-                        inhibitors++;
+                        activeInputs++;
                     }
                     if (rconn.RequestQueue != null && rconn.RequestQueue.Count > 0)
                     {
-                        problem++;
+                        pendingRequests++;
                     }
 				}
 			}
-            if (inhibitors == 0)
+            if (activeInputs == 0)
             {   
                 // For non-Pool nodes the null-conditional gives null, which never equals 0, so
                 // this never applies to them.
                 if(((this as Pool)?.Resources.Count == 0))
                     woudBeInhibited = true;
 			}
-            if (problem > 0)    
+            if (pendingRequests > 0)    
 			{
 				woudBeInhibited = false;
 			}
@@ -574,8 +574,8 @@ namespace Machinations.FromFlash.machinations.model
             // connection that is absent is ignored.
             foreach(var conn in simlinkModel.Connections)
             {
-                m_inputs.Remove((GraphConnection)conn);
-                m_outputs.Remove((GraphConnection)conn);
+                m_inputs.Remove(conn);
+                m_outputs.Remove(conn);
             }
             m_simlinks.Remove(simlinkModel);
         }

@@ -184,21 +184,20 @@ namespace Machinations.FromFlash.machinations.model
 					m_stack.Push(op);
 					break;
 				}
-				int num1;
+				int opPrecedence;
                 switch (op)
                 {
                     case "-":
                     case "+":
-				        num1 = 1;
+				        opPrecedence = 1;
 				        break;
                     case "D":
-                        num1 = 3;
+                        opPrecedence = 3;
                         break;
                     default:
-				        num1 = 2;
+				        opPrecedence = 2;
 				        break;
                 }
-				int opPrecedence = num1;
 				if (opPrecedence < precedence)
 				{
 					m_stack.Push(op);
@@ -240,11 +239,11 @@ namespace Machinations.FromFlash.machinations.model
                     if (IsVariable(postFix[i]))
 					{
 						// An unknown or out-of-range letter evaluates as 0.
-						int num = postFix[i][0] - 97;
-						if (num >= 0 && num < values.Count)
+						int index = postFix[i][0] - 'a';
+						if (index >= 0 && index < values.Count)
 						{
                             // Throws FormatException if the value is not a number.
-                            stack.Push(double.Parse(values[num], NumberStyles.Number, CultureInfo.InvariantCulture));
+                            stack.Push(double.Parse(values[index], NumberStyles.Number, CultureInfo.InvariantCulture));
 						}
 						else
 						{
@@ -292,8 +291,7 @@ namespace Machinations.FromFlash.machinations.model
                 }
 			}
 			// An empty postfix list makes Pop throw InvalidOperationException.
-			var result = stack.Pop();
-            return (result);
+			return stack.Pop();
         }
 	}
 }

@@ -45,28 +45,28 @@ namespace Machinations.FromFlash.machinations.model
                 var k = 0;
                 char c;
                 string actual = "";
-                int token = 0;
+                int tokenKind = 0;
                 for (; k < word.Length; k++)
                 {
                     c = word[k];
-                    if (token == 0)
+                    if (tokenKind == 0)
                     {
                         if (IsOperator(c.ToString()))
                         {
-                            token = 1;
+                            tokenKind = 1;
                         }
                         else
                         {
-                            token = -1;
+                            tokenKind = -1;
                         }
                     }
-                    if (token == 1)
+                    if (tokenKind == 1)
                     {
                         //operator
                         if ((c == '-' || c == '(' || c == ')') && k > 0) break;
                         if (!IsOperator(c.ToString())) break;
                     }
-                    else if (token == -1)
+                    else if (tokenKind == -1)
                     {
                         //operand - being a operand will break when the new character is an operator.
                         if (IsOperator(c.ToString())) break;
@@ -76,12 +76,12 @@ namespace Machinations.FromFlash.machinations.model
                     // Parentheses are always single-character tokens, so "((" becomes two.
                     if (c == ')' || c == '(') break;
                 }
-                if (token == 1)
+                if (tokenKind == 1)
                 {
                     //operator
                     list.Add(actual);
                 }
-                else if (token == -1)
+                else if (tokenKind == -1)
                 {
                     //operand
                     list.Add(actual);
@@ -340,8 +340,7 @@ namespace Machinations.FromFlash.machinations.model
                 }
             }
             // An empty postfix list makes Pop throw InvalidOperationException.
-            var res = stack.Pop();
-            return res;
+            return stack.Pop();
         }
     }
 }

@@ -9,8 +9,8 @@ namespace Machinations.FromFlash.machinations.model {
 		IMergedConnection {
 		readonly MergedConnectionKey m_mergedConnectionKey;
 
-		public MergedResourceConnection(MergedConnectionKey mcc) {
-			m_mergedConnectionKey = mcc;
+		public MergedResourceConnection(MergedConnectionKey mergedConnectionKey) {
+			m_mergedConnectionKey = mergedConnectionKey;
 		}
 
 		public MergedConnectionKey MergedConnectionKey {

@@ -10,8 +10,8 @@ namespace Machinations.FromFlash.machinations.model {
 		IEquatable<MergedStateConnection> {
 		readonly MergedConnectionKey m_mergedConnectionKey;
 
-		public MergedStateConnection(MergedConnectionKey mcc) {
-			m_mergedConnectionKey = mcc;
+		public MergedStateConnection(MergedConnectionKey mergedConnectionKey) {
+			m_mergedConnectionKey = mergedConnectionKey;
 		}
 
 		public MergedConnectionKey MergedConnectionKey {

@@ -18,7 +18,7 @@ namespace Machinations.FromFlash.machinations.model {
 		int m_capacity;
 		int m_capacityModifier;
 		bool m_isTurnPool;
-		int m_turnPoolIsNormal;
+		int m_turnPoolMode;
 		bool m_fireTwice;
 
 		public Pool() {
@@ -85,10 +85,10 @@ namespace Machinations.FromFlash.machinations.model {
 		/// <summary>
 		/// 0: the turn pool enables its elements while it holds resources; 1: while it is empty.
 		/// </summary>
-		public int TurnPoolIsNormal {
-			get { return m_turnPoolIsNormal; }
+		public int TurnPoolMode {
+			get { return m_turnPoolMode; }
 			set {
-				m_turnPoolIsNormal = value;
+				m_turnPoolMode = value;
 				UpdateDescription();
 			}
 		}
@@ -102,7 +102,7 @@ namespace Machinations.FromFlash.machinations.model {
 		}
 
 		public bool TurnPoolEnabled() {
-			return m_turnPoolIsNormal == 0 ? ResourceCount > 0 : ResourceCount == 0;
+			return m_turnPoolMode == 0 ? ResourceCount > 0 : ResourceCount == 0;
 		}
 
 		public int ResourceColorCount(Color color) {
@@ -123,8 +123,8 @@ namespace Machinations.FromFlash.machinations.model {
 
 		public override void UpdateDescription() {
 			DescriptionChange(NodesDescription.IsPoolTurnOrder, NodesDescription.TurnPoolDescription[
-				!m_isTurnPool ? TurnPoolType.None : m_turnPoolIsNormal == 0 ? TurnPoolType.Normal : TurnPoolType.Inverse]);
-			DescriptionChange(NodesDescription.CanFireTwice, m_fireTwice ? NodesDescription.FireTwice : "");
+				!m_isTurnPool ? TurnPoolType.None : m_turnPoolMode == 0 ? TurnPoolType.Normal : TurnPoolType.Inverse]);
+			DescriptionChange(NodesDescription.CanFireTwiceOrder, m_fireTwice ? NodesDescription.FireTwice : "");
 			base.UpdateDescription();
 		}
 
@@ -232,7 +232,7 @@ namespace Machinations.FromFlash.machinations.model {
 			element.SetAttribute("startingResources", m_startingResources.ToString());
 			element.SetAttribute("capacity", m_capacity.ToString());
 			element.SetAttribute("isTurnPool", m_isTurnPool.ToString());
-			element.SetAttribute("turnPoolIsNormal", m_turnPoolIsNormal.ToString());
+			element.SetAttribute("turnPoolIsNormal", m_turnPoolMode.ToString());
 			element.SetAttribute("fireTwice", m_fireTwice.ToString());
 			return element;
 		}
@@ -242,7 +242,7 @@ namespace Machinations.FromFlash.machinations.model {
 			if (element.HasAttribute("startingResources")) m_startingResources = int.Parse(element.GetAttribute("startingResources"));
 			if (element.HasAttribute("capacity")) m_capacity = int.Parse(element.GetAttribute("capacity"));
 			if (element.HasAttribute("isTurnPool")) m_isTurnPool = bool.Parse(element.GetAttribute("isTurnPool"));
-			if (element.HasAttribute("turnPoolIsNormal")) m_turnPoolIsNormal = int.Parse(element.GetAttribute("turnPoolIsNormal"));
+			if (element.HasAttribute("turnPoolIsNormal")) m_turnPoolMode = int.Parse(element.GetAttribute("turnPoolIsNormal"));
 			if (element.HasAttribute("fireTwice")) m_fireTwice = bool.Parse(element.GetAttribute("fireTwice"));
 			ResetResources();
 			UpdateDescription();

@@ -44,12 +44,11 @@ namespace Machinations.FromFlash.machinations.model {
 
 		public override void Satisfy() {
 			m_outputs.ForEach(output => {
-				var c = output as ResourceConnection;
+				var flow = output as ResourceConnection;
 				// Inhibited resource outputs produce nothing, but state outputs are fired
 				// regardless.
-				if (c != null && !c.Inhibited) c.Produce(Color, ResourceColor);
-				var d = output as StateConnection;
-				d?.Fire();
+				if (flow != null && !flow.Inhibited) flow.Produce(Color, ResourceColor);
+				(output as StateConnection)?.Fire();
 			});
 			// Base satisfaction runs only after all outputs were handled.
 			base.Satisfy();

@@ -68,9 +68,9 @@ namespace Machinations.FromFlash.machinations.model {
 		}
 
 		public override void UpdateDescription() {
-			// Description slot 3 shows the forward-only note whenever the effective flag is set.
+			// The forward-only slot shows its note whenever the effective flag is set.
 			bool descVisible = m_forwardOnly || Label.Type == LabelType.DynamicDice;
-			DescriptionChange(3,
+			DescriptionChange(NodesDescription.ForwardOnlyOrder,
 				descVisible ? NodesDescription.ForwardOnlyDescription : "");
 			base.UpdateDescription();
 		}
@@ -166,16 +166,16 @@ namespace Machinations.FromFlash.machinations.model {
 			if (Start is Pool) {
 				// The pool count times the modifier is rounded, added to the state and passed
 				// straight to the end; it does not go through the interval step logic.
-				int divisor = Convert.ToInt32((Start as Pool).ResourceCount * delta);
-				m_state += divisor;
+				int change = Convert.ToInt32((Start as Pool).ResourceCount * delta);
+				m_state += change;
 				int interval = 1;
 				if (Label.IntervalType == LabelType.FixedValue) {
 					interval = Label.Interval;
 				}
-				if (End is MachinationsConnection && interval != 1) ((MachinationsConnection)End).Label.Modify(divisor);
-				else if (End is MachinationsConnection) (End as MachinationsConnection).Label.Modify(divisor);
-				else if (End is Pool) (End as Pool)?.Modify(divisor);
-				else if (End is Gate) (End as Gate)?.Modify(divisor);
+				if (End is MachinationsConnection && interval != 1) ((MachinationsConnection)End).Label.Modify(change);
+				else if (End is MachinationsConnection) (End as MachinationsConnection).Label.Modify(change);
+				else if (End is Pool) (End as Pool)?.Modify(change);
+				else if (End is Gate) (End as Gate)?.Modify(change);
 				else if (End is Register) {
 					State = m_state;
 					(End as Register).CalculateValue();

@@ -29,12 +29,7 @@ namespace Machinations.FromFlash.machinations.model {
 			base.Prepare(doEvents);
 			// With fewer than two resource inputs or fewer than two outputs the trader behaves as
 			// its base source; only two or more of each make it exchange.
-			if (ResourceOutputCount < 2 || ResourceInputCount < 2) {
-				m_actAsConverter = true;
-			}
-			else {
-				m_actAsConverter = false;
-			}
+			m_actAsConverter = ResourceOutputCount < 2 || ResourceInputCount < 2;
 		}
 
 		public override void ReceiveResource(Color color, ResourceConnection flow) {
@@ -71,8 +66,8 @@ namespace Machinations.FromFlash.machinations.model {
 				CheckInhibition();
 			}
 			if (!Inhibited) {
-				foreach (graph.GraphConnection i in m_outputs) {
-					if (i is StateConnection) ((StateConnection)i).Fire();
+				foreach (graph.GraphConnection output in m_outputs) {
+					if (output is StateConnection) ((StateConnection)output).Fire();
 				}
 			}
 		}
