@@ -51,9 +51,9 @@ namespace Machinations {
         /// </summary>
         public static double ClosestPointOnLine(Point lineStart, Vector lineDirection, double lineLength,
             Point point) {
-            double endX = point.X - lineStart.X;
-            double endY = point.Y - lineStart.Y;
-            double t = endX * lineDirection.X + endY * lineDirection.Y;
+            double offsetX = point.X - lineStart.X;
+            double offsetY = point.Y - lineStart.Y;
+            double t = offsetX * lineDirection.X + offsetY * lineDirection.Y;
 
             if (t < 0) t = 0;
             if (t > lineLength) t = lineLength;

@@ -14,13 +14,13 @@ namespace Machinations {
         private ToggleButton m_toggledButton;
         public Action ButtonPressed;
         public Action SelectAllPressed;
-        private readonly Dictionary<Key, ToggleButton> m_funcDic;
+        private readonly Dictionary<Key, ToggleButton> m_functionKeyButtons;
 
         public GraphControl() {
             InitializeComponent();
             // SetButton indexes this dictionary without a check, so a key that is not listed here
             // throws KeyNotFoundException. F10 to F12 fall back to the Select tool.
-            m_funcDic = new Dictionary<Key, ToggleButton> {
+            m_functionKeyButtons = new Dictionary<Key, ToggleButton> {
                 { Key.F1, SelectButton },
                 { Key.F2, PoolButton },
                 { Key.F3, GateButton },
@@ -103,21 +103,19 @@ namespace Machinations {
         public GraphElement CreateElement() {
             var nodeClass = m_toggledButton.Tag as NodeClass? ?? default(NodeClass);
             if (nodeClass != default(NodeClass)) {
-                var node = GraphSymbol.GetNodeFromClass(nodeClass);
-                return node;
+                return GraphSymbol.GetNodeFromClass(nodeClass);
             }
 
             var connectionClass = m_toggledButton.Tag as ConnectionClass? ?? default(ConnectionClass);
             if (connectionClass != default(ConnectionClass)) {
-                var conn = GraphConnectionType.GetConnectionFromClass(connectionClass, null);
-                return conn;
+                return GraphConnectionType.GetConnectionFromClass(connectionClass, null);
             }
 
             return null;
         }
 
         public void SetButton(Key key) {
-            GraphButtonChoose(m_funcDic[key]);
+            GraphButtonChoose(m_functionKeyButtons[key]);
         }
 
         private void ButtonBase_OnClick(object sender, RoutedEventArgs e) {

@@ -271,13 +271,13 @@ namespace Machinations
             
             while (current != null)
             {
-                if(current is XmlElement c)
+                if(current is XmlElement currentElement)
                 {
                     if (current.Name == "node")
                     {
                         try
                         {
-                            AddNodeXml(c, elements, graph);
+                            AddNodeXml(currentElement, elements, graph);
                         }
                         catch (UnsupportedElementException)
                         {
@@ -288,11 +288,11 @@ namespace Machinations
                     }
                     else if (current.Name == "connection")
                     {
-                        AddConnectionXml(c, elements, graph);
+                        AddConnectionXml(currentElement, elements, graph);
                     }
                     else if (current.Name == "ComponentsTemplates")
                     {
-                        foreach (XmlElement element in c.ChildNodes)
+                        foreach (XmlElement element in currentElement.ChildNodes)
                         {
                             string name = element.GetAttribute("name");
                             if (element.HasAttribute("created"))
@@ -311,11 +311,11 @@ namespace Machinations
                     }
                     else if(current.Name == "UserComponent")
                     {
-                        string name = c.GetAttribute("name");
+                        string name = currentElement.GetAttribute("name");
                         XmlElement template;
-                        if (c.HasAttribute("created"))
+                        if (currentElement.HasAttribute("created"))
                         {
-                            DateTime created = DateTime.Parse(c.GetAttribute("created"));
+                            DateTime created = DateTime.Parse(currentElement.GetAttribute("created"));
                             // A template must come before the component that uses it in the file,
                             // or the lookup throws.
                             template = componentTemplates[name + created];
@@ -329,14 +329,14 @@ namespace Machinations
                         {
                             Graph = graph
                         };
-                        uc.ReadXml(c);
+                        uc.ReadXml(currentElement);
                         components.Add(uc);
                         elements.Add(uc);
                     }
                     else if(current.Name.Equals("cardinstance", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        string name = c.GetAttribute("name");
-                        int id = int.Parse(c.GetAttribute("CardsId"));
+                        string name = currentElement.GetAttribute("name");
+                        int id = int.Parse(currentElement.GetAttribute("CardsId"));
                         // Card instances with the same name and id share one Cards schema; the
                         // first instance creates it. Cards are added to components only, not to
                         // elements.
@@ -344,9 +344,9 @@ namespace Machinations
 
                         if (cards == null)
                         {
-                            if (c.HasAttribute("created"))
+                            if (currentElement.HasAttribute("created"))
                             {
-                                DateTime created = DateTime.Parse(c.GetAttribute("created"));
+                                DateTime created = DateTime.Parse(currentElement.GetAttribute("created"));
                                 cards = new UserComponents.Cards(componentTemplates[name + created]);
                             }
                             else
@@ -360,16 +360,16 @@ namespace Machinations
                         }
 
                         var card = new UserComponents.CardInstance((UserComponents.Cards)cards);
-                        card.ReadXml(c);
+                        card.ReadXml(currentElement);
                         elements.Add(card);
                     }
                     else if(current.Name.ToLower() == nameof(InnerInOut).ToLower())
                     {
-                        AddNodeXml(c, elements, graph);
+                        AddNodeXml(currentElement, elements, graph);
                     }
                     else if(current.Name.ToLower() == nameof(OuterInOut).ToLower())
                     {
-                        AddNodeXml(c, elements, graph);
+                        AddNodeXml(currentElement, elements, graph);
                     }
                     else throw new NotImplementedException("neznamy node" + current.Name);
                 }

@@ -44,9 +44,9 @@ namespace Machinations.Log
         {
             get
             {
-                if (m_element is MachinationsNode)
+                if (m_element is MachinationsNode node)
                 {
-                    return ((MachinationsNode)m_element).NodeClass;
+                    return node.NodeClass;
                 }
                 else return NodeClass.None;
             }

@@ -10,7 +10,7 @@ namespace Machinations.Status
     /// </summary>
     public class PoolStatus : IElementStatus
     {
-        private Dictionary<Color, int> m_resources2;
+        private Dictionary<Color, int> m_resourceCounts;
         private readonly int m_shortage;
         private readonly Pool m_pool;
         private readonly int m_step;
@@ -25,7 +25,7 @@ namespace Machinations.Status
         public PoolStatus(Pool pool, int step)
         {
             m_pool = pool;
-            m_resources2 = GetResources(pool.Resources);
+            m_resourceCounts = GetResources(pool.Resources);
             m_shortage = pool.Shotage;
             m_step = step;
         }
@@ -36,7 +36,7 @@ namespace Machinations.Status
         {
             List<Resource> resources = new List<Resource>();
 
-            foreach (KeyValuePair<Color, int> keyValuePair in m_resources2)
+            foreach (KeyValuePair<Color, int> keyValuePair in m_resourceCounts)
             {
                 for (int i = 0; i < keyValuePair.Value; i++)
                 {
@@ -55,7 +55,7 @@ namespace Machinations.Status
         {
             // SequenceEqual on the dictionaries depends on the order of the keys, so equal counts
             // in a different order count as a change.
-            return !m_resources2.SequenceEqual(GetResources(m_pool.Resources)) || m_shortage != m_pool.Shotage;
+            return !m_resourceCounts.SequenceEqual(GetResources(m_pool.Resources)) || m_shortage != m_pool.Shotage;
         }
     }
 }

@@ -149,13 +149,12 @@ namespace Machinations.Status
                 // A state connection with no snapshot at or before the step is left as it is,
                 // except that a condition label gets its State reassigned to itself, so that its
                 // setter runs again.
-                if (element is StateConnection &&
+                if (element is StateConnection stateConnection &&
                     (!m_memory.ContainsKey(element) || 
                     !m_memory[element].Any(status => status.Step <= step)))
                 {
-                    if (((StateConnection)element).Label.IsCondition())
-                        ((StateConnection)element).State =
-                            ((StateConnection)element).State;
+                    if (stateConnection.Label.IsCondition())
+                        stateConnection.State = stateConnection.State;
                 }
                 else
                     RestoreIfNeeded                    

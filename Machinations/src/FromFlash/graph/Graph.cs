@@ -82,13 +82,13 @@ namespace Machinations.FromFlash.graph {
 
 		void SortElements() {
 			// User component instances come first so they are written before other elements.
-			var validElements = m_elements
+			var sortedElements = m_elements
 				.Where(e => e is IUserComponentInstance)
 				.Concat(m_elements.Where(e => !(e is IUserComponentInstance)))
 				.ToList();
 			// Guards that the reordering kept every element.
-			if (m_elements.Count != validElements.Count) throw new ArgumentException();
-			m_elements = validElements;
+			if (m_elements.Count != sortedElements.Count) throw new ArgumentException();
+			m_elements = sortedElements;
 		}
 
 		/// <summary>
@@ -162,15 +162,15 @@ namespace Machinations.FromFlash.graph {
 			int height = bottom - top + 40;
 			// Each side is at least a third of the other. With width 300 and height 60, the result
 			// is 300 by 100.
-			return new Int32Rect(x, y, (int)Math.Max(width, height / 3), (int)Math.Max(width / 3, height));
+			return new Int32Rect(x, y, Math.Max(width, height / 3), Math.Max(width / 3, height));
 		}
 		
-		machinations.model.MachinationsConnection CreateConnection(ConnectionClass cclass,
+		machinations.model.MachinationsConnection CreateConnection(ConnectionClass connectionClass,
 			GraphElement startElement, GraphElement endElement, System.Windows.Media.Color color, string labelText = null) {
 
 			machinations.model.MachinationsConnection connection;
 
-			switch(cclass) {
+			switch(connectionClass) {
 				case ConnectionClass.ResourceConnection:
 					connection = new machinations.model.ResourceConnection();
 					break;
@@ -178,7 +178,7 @@ namespace Machinations.FromFlash.graph {
 					connection = new StateConnection();
 					break;
 				default: {
-						throw new ArgumentOutOfRangeException(nameof(cclass), cclass, null);
+						throw new ArgumentOutOfRangeException(nameof(connectionClass), connectionClass, null);
 				}
 			}
 			// The connection joins the graph before being attached, then colour and label are set.

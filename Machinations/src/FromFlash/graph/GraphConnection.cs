@@ -82,10 +82,9 @@ namespace Machinations.FromFlash.graph {
 			// beside the line.
 			normalToSegment.Normalize();
 
-			var middlePoint = new Point(
+			return new Point(
 				Points[i - 1].X + v.X + 10 * normalToSegment.X,
 				Points[i - 1].Y + v.Y + 10 * normalToSegment.Y);
-			return middlePoint;
 		}
 
 		double GetTotalLength() {

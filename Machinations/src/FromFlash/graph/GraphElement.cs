@@ -178,7 +178,7 @@ namespace Machinations.FromFlash.graph
                 // Only a MachinationsGraph that is in its inhibition-change phase applies the
                 // value at once. Otherwise it stays pending in m_inhibitedNewState until
                 // InhibitedChangeApply runs.
-                if (m_graph as MachinationsGraph != null && (m_graph as MachinationsGraph).InhibitionChange)
+                if (m_graph is MachinationsGraph machinationsGraph && machinationsGraph.InhibitionChange)
                 {
                     InhibitedChangeForReal();
                 }
@@ -220,7 +220,7 @@ namespace Machinations.FromFlash.graph
             }
             // Runs after m_graph is null, so the event is never queued on a graph that cannot do
             // events; it is raised at once.
-            OnChanged("element_dispose");
+            OnChanged(GraphEvent.ElementDispose);
         }
 
         /// <summary>

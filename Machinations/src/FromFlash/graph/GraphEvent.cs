@@ -3,8 +3,7 @@ using System;
 namespace Machinations.FromFlash.graph
 {
     /// <summary>
-    /// Reason carries one of the constants below; GraphElement.Dispose passes "element_dispose" as
-    /// a literal that equals ElementDispose.
+    /// Reason carries one of the constants below.
     /// </summary>
     public class GraphEvent : EventArgs
     {

@@ -15,11 +15,9 @@ namespace Machinations.FromFlash.utils
 
             if (n >= 0) {
                 result = command.Substring(0, n);
-                command = command.Substring(0);
             }
             else {
                 result = command;
-                command = "";
             }
             return result;
         }
@@ -68,7 +66,7 @@ namespace Machinations.FromFlash.utils
             int c = 0;
             int depth = 0;
             List<string> res = new List<string>();
-            string codeLcl = "";
+            string parameter = "";
             
             while (c < word.Length) {
                 char ch = word[c];
@@ -84,8 +82,8 @@ namespace Machinations.FromFlash.utils
                     //Check for commas at depth 1
                     case ',':
                         if (depth == 1) {
-                            res.Add(codeLcl);
-                            codeLcl = "";
+                            res.Add(parameter);
+                            parameter = "";
                             ch = '\r';
                         }
                         break;
@@ -95,15 +93,14 @@ namespace Machinations.FromFlash.utils
                     case ')':
                         depth--;
                         if (depth <= 0) {
-                            res.Add(codeLcl);
+                            res.Add(parameter);
                             return res;
                         }
                         break;
                 }
                 c++;
-                if (ch != '\r') codeLcl = codeLcl + ch;
+                if (ch != '\r') parameter = parameter + ch;
             }
-            word = "";
             return res;
         }
 
@@ -114,8 +111,8 @@ namespace Machinations.FromFlash.utils
         /// </summary>
         public static String FloatToStringMaxPrecision(double v, int maxDigits) {
             double rounder = Math.Pow(10, maxDigits);
-            double tempV = Math.Floor(v * rounder)/rounder;
-            string s = tempV.ToString();
+            double truncated = Math.Floor(v * rounder)/rounder;
+            string s = truncated.ToString();
 
             int dotIndex = s.IndexOf('.');
             if (dotIndex >= 0 && dotIndex < s.Length - (maxDigits + 1)) {
