@@ -123,12 +123,12 @@ namespace Machinations.UserComponents
                 return false;
             // Points are matched by number, so order does not matter; two points with the same
             // number make ToDictionary throw.
-            var modelConnedtions = model.OuterInOuts.ToDictionary(outer => outer.InOutNumber);
-            foreach (var thisConnection in m_outerInOuts)
+            var modelOuters = model.OuterInOuts.ToDictionary(outer => outer.InOutNumber);
+            foreach (var outer in m_outerInOuts)
             {
-                OuterInOut modelConnection;
-                if (!modelConnedtions.TryGetValue(thisConnection.InOutNumber, out modelConnection)
-                    || !thisConnection.IsSimilar(modelConnection))
+                OuterInOut modelOuter;
+                if (!modelOuters.TryGetValue(outer.InOutNumber, out modelOuter)
+                    || !outer.IsSimilar(modelOuter))
                     return false;
             }
             return true;

@@ -58,8 +58,8 @@ namespace Machinations.UserComponents
             // Loaded points take the place of the deck's points with the same number; a loaded
             // point whose number the deck lacks is removed.
             var cardInOuts = InnerInOuts.ToDictionary(inOut => inOut.InOutNumber);
-            var fromFlash = InternalGraph.Elements.OfType<InnerInOut>().ToList();
-            fromFlash.ForEach(inOut =>
+            var loadedInOuts = InternalGraph.Elements.OfType<InnerInOut>().ToList();
+            loadedInOuts.ForEach(inOut =>
             {
                 var number = inOut.InOutNumber;
                 if (cardInOuts.ContainsKey(number))

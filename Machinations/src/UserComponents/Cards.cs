@@ -59,10 +59,8 @@ namespace Machinations.UserComponents
 
         public Cards(string fileName) : this()
         {
-            var doc = m_xMlDocument;
-            doc.Load(fileName);
-            var documentElement = doc.DocumentElement;
-            ReadXml(documentElement);
+            m_xMlDocument.Load(fileName);
+            ReadXml(m_xMlDocument.DocumentElement);
             // First() throws on a file with no card templates, so a saved deck must hold at least
             // one.
             ChooseActiveTemplate(m_cardTemplates.Keys.First());
@@ -164,8 +162,7 @@ namespace Machinations.UserComponents
         {
             if (previousInstance == null || previousInstance.Type != UserComponentType.Card)
                 return new CardInstance(this, GetNewInstanceNumber());
-            var cardInstance = (CardInstance) previousInstance;
-            return new CardInstance(this, cardInstance.InstanceNumber);
+            return new CardInstance(this, previousInstance.InstanceNumber);
         }
 
         public IUserComponentInstance GetInstance(int instanceNumber)
@@ -208,17 +205,16 @@ namespace Machinations.UserComponents
             
             m_cardTemplates.Values.ToList().ForEach(card =>
             {
-                var e = document.ImportNode(card, true);
-                element.AppendChild(e);
+                element.AppendChild(document.ImportNode(card, true));
             });
             // generate order of cards
             var keys = m_cardTemplates.Keys.ToList();
             // Order is written as template indices. With keys [A, B] and order [B, A, A] this
             // gives "1,0,0". A name that is no longer a key gives -1, which ReadXml cannot
             // resolve.
-            var orderString = m_order.Select(o => keys.IndexOf(o));
+            var orderIndices = m_order.Select(o => keys.IndexOf(o));
 
-            element.SetAttribute("order", string.Join(",", orderString));
+            element.SetAttribute("order", string.Join(",", orderIndices));
             return element;
         }
 
@@ -335,7 +331,7 @@ namespace Machinations.UserComponents
             else
             {
                 // Throws KeyNotFoundException if m_order names a template that no longer exists.
-                m_order.ForEach(i => m_cards.Add(new UserComponent(m_cardTemplates[i])));
+                m_order.ForEach(templateName => m_cards.Add(new UserComponent(m_cardTemplates[templateName])));
             }
             m_cards.ForEach(c => m_takenCards.Add(c, false));
         }
@@ -536,7 +532,7 @@ namespace Machinations.UserComponents
             var ret = 0;
             // Picks the lowest number not in use, so numbers freed by removed instances are used
             // again.
-            var occupiedNumbers = new HashSet<int>(m_instances.Select(instances => instances.InstanceNumber));
+            var occupiedNumbers = new HashSet<int>(m_instances.Select(instance => instance.InstanceNumber));
             while (occupiedNumbers.Contains(ret))
             {
                 ret++;

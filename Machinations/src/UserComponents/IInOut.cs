@@ -44,6 +44,6 @@ namespace Machinations.UserComponents
         /// </summary>
         /// <param name="isZipped"></param>
         /// <param name="graph"></param>
-        void ProcessConnections(bool isZipped, Machinations.FromFlash.graph.Graph graph);
+        void ProcessConnections(bool isZipped, Graph graph);
     }
 }

@@ -40,8 +40,8 @@ namespace Machinations.UserComponents
 
         public static bool operator ==(MergedConnectionKey x, MergedConnectionKey y)
         {
-            return (object) x.InnerConnection == (object) y.InnerConnection &&
-                   (object) x.OuterConnection == (object) y.OuterConnection;
+            return x.InnerConnection == y.InnerConnection &&
+                   x.OuterConnection == y.OuterConnection;
         }
 
         public static bool operator !=(MergedConnectionKey x, MergedConnectionKey y)

@@ -13,8 +13,8 @@ namespace Machinations.UserComponents
             
         }
 
-        public OuterInOut(IUserComponentSchema userComponent, Point position, int instanceNumber, int cardNumber,
-            IUserComponentSchema schema, bool input) : base(userComponent, position, cardNumber)
+        public OuterInOut(IUserComponentSchema userComponent, Point position, int instanceNumber, int inOutNumber,
+            IUserComponentSchema schema, bool input) : base(userComponent, position, inOutNumber)
         {
             m_input = input;
             m_userComponent = schema;

@@ -191,9 +191,7 @@ namespace Machinations.UserComponents
             element.SetAttribute("name", Name);
             element.SetAttribute("created",  m_created.ToString());
                
-            element = base.GenerateXml(document, element);
-            
-            return element;
+            return base.GenerateXml(document, element);
         }
 
         /// <summary>
