@@ -26,17 +26,17 @@ namespace MachinationsTests
                 // Element order is fixed by the steps below: 0 source, 1 pool, 2 gate, 3
                 // source-to-gate, 4 gate-to-pool, 5 second pool, 6 gate-to-second-pool. The typed
                 // properties index into this list, so reordering these steps breaks them.
-                this.m_graph = new MachinationsGraph();
-                this.m_graph.AddElement(new Source());
-                this.m_graph.AddElement(new Pool());
+                m_graph = new MachinationsGraph();
+                m_graph.AddElement(new Source());
+                m_graph.AddElement(new Pool());
                 Gate gate = new Gate();
-                this.m_graph.AddElement(gate);
+                m_graph.AddElement(gate);
                 // Connections are appended to Elements as well as nodes, which is why the second
                 // pool lands at index 5 rather than 3.
-                this.m_graph.CreateResourceConnection(this.m_graph.Elements[0], gate, ColorsUtils.InitColor);
-                this.m_graph.CreateResourceConnection(gate, this.m_graph.Elements[1], ColorsUtils.InitColor);
-                this.m_graph.AddElement(new Pool());
-                this.m_graph.CreateResourceConnection(gate, this.m_graph.Elements[5], ColorsUtils.InitColor);
+                m_graph.CreateResourceConnection(m_graph.Elements[0], gate, ColorsUtils.InitColor);
+                m_graph.CreateResourceConnection(gate, m_graph.Elements[1], ColorsUtils.InitColor);
+                m_graph.AddElement(new Pool());
+                m_graph.CreateResourceConnection(gate, m_graph.Elements[5], ColorsUtils.InitColor);
             }
 
             /// <summary>
@@ -60,18 +60,18 @@ namespace MachinationsTests
 
             public Pool Pool1
             {
-                get { return ((Pool)this.m_graph.Elements[1]); }
+                get { return ((Pool)m_graph.Elements[1]); }
             }
 
             public Pool Pool2
             {
-                get { return ((Pool)this.m_graph.Elements[5]); }
+                get { return ((Pool)m_graph.Elements[5]); }
             }
 
 
             public Gate Gate
             {
-                get { return ((Gate) this.m_graph.Elements[2]); }
+                get { return ((Gate) m_graph.Elements[2]); }
             }
 
             public MachinationsGraph Graph
@@ -122,12 +122,12 @@ namespace MachinationsTests
             public ResourceConnection CreateResourceConnection(GraphElement startElement, GraphElement endElement, Color color,
                 string label = null)
             {
-                return this.m_graph.CreateResourceConnection(startElement, endElement, color);
+                return m_graph.CreateResourceConnection(startElement, endElement, color);
             }
 
             public StateConnection CreateStateConnection(GraphElement startElement, GraphElement endElement, Color color, string label = null)
             {
-                return this.m_graph.CreateStateConnection(startElement, endElement, color);
+                return m_graph.CreateStateConnection(startElement, endElement, color);
             }
 
             public Point GetCenter()

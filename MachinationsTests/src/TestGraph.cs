@@ -132,11 +132,11 @@ namespace MachinationsTests
             Assert.That(loaded.Elements[3].Inputs.Count() == 1);
             Assert.That(loaded.Elements[4].Inputs.Count() == 1);
             ResourceConnection resourceConnection = (ResourceConnection)loaded.Elements[4];
-            Assert.That((object)resourceConnection.Start == loaded.Elements[2]);
-            Assert.That((object)resourceConnection.End == loaded.Elements[3]);
+            Assert.That(resourceConnection.Start == loaded.Elements[2]);
+            Assert.That(resourceConnection.End == loaded.Elements[3]);
             StateConnection stateConnection = (StateConnection)loaded.Elements[5];
-            Assert.That((object)stateConnection.Start == loaded.Elements[0]);
-            Assert.That((object)stateConnection.End == loaded.Elements[4]);
+            Assert.That(stateConnection.Start == loaded.Elements[0]);
+            Assert.That(stateConnection.End == loaded.Elements[4]);
         }
 
         [Test]
@@ -174,7 +174,6 @@ namespace MachinationsTests
             firstDocument.Save("SaveLoadTest.xml");
             XmlDocument document = new XmlDocument();
             document.Load("SaveLoadTest.xml");
-            MachinationsGraph viewModel = new MachinationsGraph();
             Assert.That(XMLCompare(firstDocument.DocumentElement, document.DocumentElement));
         }
 
@@ -202,11 +201,11 @@ namespace MachinationsTests
                 // Only checked when primary has attributes. If primary has none but secondary
                 // does, the extra attributes are not noticed.
                 if (primary.Attributes.Count != secondary.Attributes.Count) return false;
-                foreach (XmlAttribute atr in primary.Attributes)
+                foreach (XmlAttribute attribute in primary.Attributes)
                 {
-                    if (secondary.Attributes[atr.Name] == null)
+                    if (secondary.Attributes[attribute.Name] == null)
                         return false;
-                    if (atr.Value.ToLower() != secondary.Attributes[atr.Name].Value.ToLower())
+                    if (attribute.Value.ToLower() != secondary.Attributes[attribute.Name].Value.ToLower())
                         return false;
                 }
             }
@@ -227,11 +226,11 @@ namespace MachinationsTests
 
         private MachinationsGraph LoadGraph(XmlDocument document)
         {
-            MachinationsGraph viewModel = new MachinationsGraph();
+            MachinationsGraph loaded = new MachinationsGraph();
             // Loads with replace mode into a fresh graph, so the result holds only the
             // deserialized elements.
-            ProgramControlUtils.LoadGraph(true, viewModel, document.DocumentElement);
-            return viewModel;
+            ProgramControlUtils.LoadGraph(true, loaded, document.DocumentElement);
+            return loaded;
         }
     }
 }

@@ -74,7 +74,7 @@ namespace MachinationsTests
             {
                 case UserComponentType.UserComponent:
                     return element == null
-                        ? (IUserComponentSchema) new UserComponent()
+                        ? new UserComponent()
                         : new UserComponent(element);
                 default:
                     throw new NotSupportedException();
@@ -203,9 +203,9 @@ namespace MachinationsTests
             var connection2 = pool2.Inputs.Single();
             // The outer pool's incoming connection starts at the component's output port, which is
             // cast as OuterInOut like the input side.
-            var innerInOut2 = (OuterInOut) connection2.Start;
-            Assert.That(innerInOut2.OuterConnections.Count == 1);
-            Assert.That(innerInOut2.OuterConnections.Single() == connection2);
+            var outerInOut2 = (OuterInOut) connection2.Start;
+            Assert.That(outerInOut2.OuterConnections.Count == 1);
+            Assert.That(outerInOut2.OuterConnections.Single() == connection2);
         }
 
         private static void CheckIfGraphZipped(MachinationsGraph graph)
